@@ -181,6 +181,7 @@ public class ClassicOAuth {
 			oauthParams += "&";
 		}
 
+		iParam = 0;
 		foreach (KeyValuePair<string, string> moreEntry in moreParams)
 		{
 			oauthParams += moreEntry.Key + "=" + moreEntry.Value;

@@ -1,22 +1,14 @@
 // Rich presence snapshot pushed to Discord.
-public class DiscordPresence
+public partial class DiscordPresence
 {
     /// <summary>
     /// All fields are public and default to null or zero, and the operators below compare snapshots
     /// field by field.
     /// </summary>
-    public string Details, State;
-    public string LargeImageKey, LargeImageText, SmallImageKey, SmallImageText;
-    public long StartTimestamp;                // 0 = none
-    public string PartyId;
-    public int PartySize, PartyMax;            // 0 = no party
-    public string JoinSecret;                  // null = no join button
     public string JoinInvitation;
     public string SpectateSecret;
     public string MatchSecret;
     public string AbilityText;
-    public string PlayLabel, PlayUrl;
-    public string ServerLabel, ServerUrl;
 
     /// <summary>
     /// Value equality over every field, with strings compared by content. Two references to one

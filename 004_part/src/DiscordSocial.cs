@@ -6,7 +6,7 @@
 using System;
 
 // Rich Presence payload. Value-equatable so an unchanged presence can be recognised.
-public sealed class DiscordPresence : IEquatable<DiscordPresence>
+public sealed partial class DiscordPresence : IEquatable<DiscordPresence>
 {
     public string Details;
     public string State;

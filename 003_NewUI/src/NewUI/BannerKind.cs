@@ -1,0 +1,9 @@
+/*
+ * The look of a Rift transition banner, as IRiftHud names it.
+ */
+namespace NewUI
+{
+    public enum BannerKind
+    {
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * The pillz box of the fight HUD, as IFightHud names it.
+ */
+namespace NewUI
+{
+    public class PillzBoxUI
+    {
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * The fight result panel, as IFightHud names it.
+ */
+namespace NewUI
+{
+    public class ResultUI
+    {
+    }
+}

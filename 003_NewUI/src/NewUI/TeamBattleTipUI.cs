@@ -1,0 +1,9 @@
+/*
+ * A tip shown during a team fight, as IFightHud names it.
+ */
+namespace NewUI
+{
+    public class TeamBattleTipUI
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/*
+ * A scene behaviour that InitMng initialises once when the scene starts.
+ */
+public interface IInit
+{
+    void Init();
+}

@@ -1,0 +1,7 @@
+/*
+ * The login screen, looked up through Services.
+ */
+public interface ILoginScreen
+{
+    bool Live { get; }
+}

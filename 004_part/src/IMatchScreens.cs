@@ -1,0 +1,6 @@
+/*
+ * The match screens, looked up through Views.Match.
+ */
+public interface IMatchScreens
+{
+}

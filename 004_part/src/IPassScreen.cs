@@ -1,0 +1,6 @@
+/*
+ * The pass screen, looked up through Views.Pass.
+ */
+public interface IPassScreen
+{
+}

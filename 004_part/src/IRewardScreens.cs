@@ -1,0 +1,6 @@
+/*
+ * The reward screens, looked up through Views.Rewards.
+ */
+public interface IRewardScreens
+{
+}

@@ -1,0 +1,6 @@
+/*
+ * The social screens, looked up through Views.Social.
+ */
+public interface ISocialScreens
+{
+}
