@@ -1,6 +1,6 @@
 /*
  * The public data of a player, the logged-in one or another, filled from the server's player
- * object (same-named fields, case-insensitive).
+ * object (same-named fields, case-insensitive), and whether the game certified them.
  */
 public class Player : ServerObject
 {
@@ -11,6 +11,7 @@ public class Player : ServerObject
     public bool IsFriend;
     public string Grade;
     public string PictureURL;
+    public bool Certified;
 
     public Player(Data data)
     {

@@ -1,6 +1,6 @@
 /*
  * The player's progress on one mission: the mission definition, the progress, whether it is
- * done, and the prize lines.
+ * done, the prize lines and the prizes themselves.
  */
 using System.Collections.Generic;
 
@@ -9,6 +9,7 @@ public class PlayerMission : ServerObject
     public bool IsDone;
     public int Quantity;
     public List<string> PrizesDescription;
+    public List<Reward> MissionPrizes;
     private Mission mission;
 
     public Mission Mission { get { return mission; } }
@@ -22,6 +23,7 @@ public class PlayerMission : ServerObject
     {
         if (key.Equals("mission", System.StringComparison.OrdinalIgnoreCase)) mission = value == null ? null : new Mission(new Data(value));
         else if (key.Equals("prizesDescription", System.StringComparison.OrdinalIgnoreCase)) PrizesDescription = (value as List<object>)?.ConvertAll(p => p?.ToString());
+        else if (key.Equals("missionPrizes", System.StringComparison.OrdinalIgnoreCase)) MissionPrizes = (value as List<object>)?.ConvertAll(p => new Reward(new Data(p)));
         else base.SetSpecificData(key, value);
     }
 }

@@ -4,7 +4,8 @@
  * (prints BASE_URL, API_URL and WEBLOGIN_URL; runs until Ctrl+C or stdin closes). Tests call Server.Start() in-process.
  *
  * Pages:  GET weblogin?code_challenge=&state=&platform=&redirect_uri=  -> 302 to redirect_uri?code=..&state=..
- *         GET files/<name> (files/ folder), GET status.json, GET play, GET discord (the discord section's pages).
+ *         GET files/<name> (files/ folder), GET status.json, GET play, GET discord (the discord section's pages),
+ *         GET site/<path> (the game's site: a page naming the path, kept in SitePagesVisited).
  * API:    POST api/ with form field requests=[{"call":name,"params":{...}}] -> {name: {"data":{...},"errors":[{"id","code"}]}}.
  *         Non-"auth." calls need "Authorization: Bearer <access_token>", else the whole POST answers 401.
  * Calls:  auth.token {code, code_verifier, redirect_uri} -> {access_token, refresh_token, expires_in, player_id}
@@ -121,6 +122,7 @@ namespace GameServer
                 if (req.HttpMethod == "POST" && path == "api") await Api(req, res);
                 else if (req.HttpMethod != "GET") Send(res, 405, "text/plain", "GET or POST api/ only");
                 else if (path == "weblogin") WebLogin(req, res);
+                else if (path.StartsWith("site/")) SitePage(req, res);
                 else if (path == "status.json") Send(res, 200, "application/json", Status().ToJsonString());
                 else if (path.StartsWith("files/")) ServeFile(res, path.Substring(6));
                 else if (path == "play" || path == "discord")
@@ -154,6 +156,7 @@ namespace GameServer
                 batches.Add(calls.Select(c => c.Name).ToArray());
                 lastAuthorization = auth;
                 maxInFlight = Math.Max(maxInFlight, ++inFlight);
+                CountCalls(calls.Select(c => c.Name), 1);
             }
             string answer;
             try
@@ -169,7 +172,7 @@ namespace GameServer
             finally
             {
                 // Lowered before answering, so the client's next POST never overlaps this one in the count.
-                lock (gate) inFlight--;
+                lock (gate) { inFlight--; CountCalls(calls.Select(c => c.Name), -1); }
             }
             if (answer == null) Send(res, 401, "text/plain", "");
             else Send(res, 200, "application/json", answer);

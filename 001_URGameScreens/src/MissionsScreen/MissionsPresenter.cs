@@ -115,7 +115,7 @@ namespace UR.Game.Screens.MissionsScreen
 				StatusFilter = ForceUnfinished ? 1 : 0;
 				ForcePermanent = false;
 				ForceUnfinished = false;
-				Raise(MissionsChange.Loaded);
+				Raise(MissionsChange.Loaded | MissionsChange.Filters);
 				// LoadSeason and LoadStories finish on their own and raise Season and Story when
 				// their data arrives, which can be after the flags below.
 				if (SeasonsUnlocked) { LoadSeason(); LoadStories(); Raise(MissionsChange.Track); }
@@ -157,9 +157,9 @@ namespace UR.Game.Screens.MissionsScreen
 		/// </summary>
 		public MissionStory CurrentStory { get { return Stories.FirstOrDefault(s => s.Id == StoryId) ?? Stories.FirstOrDefault(); } }
 		/// <summary>
-		/// The story view shows only on seasonal tab index 4 (average), and never during a search.
+		/// The story view shows only while the seasonal sub-tab is average (4), and never during a search.
 		/// </summary>
-		public bool ShowsStory { get { return !Searching && CurCat == 4 && Stories.Count > 0; } }
+		public bool ShowsStory { get { return !Searching && lastSubInScope[SCOPE_SEASONAL] == 1 && Stories.Count > 0; } }
 		/// <summary>
 		/// Only the first story in the list can count as new, and only while none of its steps are
 		/// done.

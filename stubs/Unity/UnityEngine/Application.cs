@@ -2,7 +2,7 @@
    a settable platform (LinuxPlayer by default), is always playing, keeps persistent data under
    EngineHost.DataPath, raises logMessageReceived for every Debug line, quits through
    EngineHost.Quit and opens URLs in the browser stand-in. Screen is a settable 1920x1080 display
-   with one DisplayInfo; SystemInfo reads the real machine where that is easy. */
+   (safe area included) with one DisplayInfo; SystemInfo reads the real machine where that is easy. */
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -53,6 +53,10 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static float dpi { get; set; } = 96f;
+        static Rect? s_safeArea;
+
+        /// <summary>The part clear of notches, in pixels from the bottom left: the whole screen unless set.</summary>
+        public static Rect safeArea { get => s_safeArea ?? new Rect(0f, 0f, width, height); set => s_safeArea = value; }
 
         public static void GetDisplayLayout(List<DisplayInfo> displayLayout)
         {
