@@ -6,7 +6,8 @@
  * Pages:  GET weblogin?code_challenge=&state=&platform=&redirect_uri=  -> 302 to redirect_uri?code=..&state=..
  *         GET files/<name> (files/ folder), GET status.json, GET play, GET discord (the discord section's pages).
  * API:    POST api/ with form field requests=[{"call":name,"params":{...}}] -> {name: {"data":{...},"errors":[{"id","code"}]}}.
- *         Non-"auth." calls need "Authorization: Bearer <access_token>", else the whole POST answers 401.
+ *         Calls other than "auth." ones and the public "general.config" need "Authorization: Bearer <access_token>",
+ *         else the whole POST answers 401.
  * Calls:  auth.token {code, code_verifier, redirect_uri} -> {access_token, refresh_token, expires_in, player_id}
  *         auth.refresh {refresh_token} -> same keys
  *         player.get {} -> {id, name, levelNumber, registrationTime, isFriend, grade, pictureURL}
@@ -50,6 +51,8 @@ namespace GameServer
         public int MaxConcurrentApiPosts { get { lock (gate) return maxInFlight; } }
         public List<string[]> ApiBatches { get { lock (gate) return new List<string[]>(batches); } }
         public string LastAuthorization { get { lock (gate) return lastAuthorization; } }
+        public int FileRequests { get { lock (gate) return fileRequests; } }
+        int fileRequests;
 
         Server(string dataFile, string filesDir, int port)
         {
@@ -122,7 +125,7 @@ namespace GameServer
                 else if (req.HttpMethod != "GET") Send(res, 405, "text/plain", "GET or POST api/ only");
                 else if (path == "weblogin") WebLogin(req, res);
                 else if (path == "status.json") Send(res, 200, "application/json", Status().ToJsonString());
-                else if (path.StartsWith("files/")) ServeFile(res, path.Substring(6));
+                else if (path.StartsWith("files/")) { lock (gate) fileRequests++; ServeFile(res, path.Substring(6)); }
                 else if (path == "play" || path == "discord")
                     Send(res, 200, "text/html; charset=utf-8", "<!doctype html><html><body><h2>" + path + "</h2><p>"
                         + WebUtility.HtmlEncode(req.Url.Query) + "</p></body></html>");
@@ -162,7 +165,7 @@ namespace GameServer
                 lock (gate)
                 {
                     int player = PlayerFor(auth);
-                    bool needsToken = calls.Exists(c => !c.Name.StartsWith("auth."));
+                    bool needsToken = calls.Exists(c => !c.Name.StartsWith("auth.") && c.Name != "general.config");
                     answer = needsToken && player == 0 ? null : RunBatch(calls, player).ToJsonString();
                 }
             }

@@ -45,9 +45,7 @@ namespace NewUI
             switch ((GameConfig.SUPPORTED_LANGUAGES)languageIndex)
             {
                 case GameConfig.SUPPORTED_LANGUAGES.SIMPLIFIED_CHINESE:
-                case GameConfig.SUPPORTED_LANGUAGES.SIMPLIFIED_CHINESE_LANGUAGE:
                 case GameConfig.SUPPORTED_LANGUAGES.KOREAN:
-                case GameConfig.SUPPORTED_LANGUAGES.KOREAN_LANGUAGE:
                     Ensure();
                     break;
             }

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    internal static class Browser
+    public static class Browser
     {
         private static readonly HttpClient client = new HttpClient(new SocketsHttpHandler
         {

@@ -29,6 +29,7 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static string version => "1.0.0";
         public static string persistentDataPath => EngineHost.DataPath;
+        public static int targetFrameRate { get; set; } = -1;
 
         public static event LogCallback logMessageReceived;
 
@@ -53,6 +54,15 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static float dpi { get; set; } = 96f;
+        public static bool fullScreen { get; set; }
+
+        // The window takes the size at once: there is no real window to resize.
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreen = fullscreen;
+        }
 
         public static void GetDisplayLayout(List<DisplayInfo> displayLayout)
         {

@@ -1,9 +1,9 @@
 /* Stand-in for the Unity player itself: the player loop that a host program or a test drives.
    It keeps the live GameObjects and components, runs the [RuntimeInitializeOnLoadMethod] boot
    methods, and steps frames in simulated time (each frame advances the clock by FrameStep; nothing
-   waits on the wall clock). A frame: drain the main-thread SynchronizationContext; Awake on the
-   components added since the last frame, then OnEnable on the active and enabled ones; Start before
-   a component's first Update; Update; coroutines; LeanTween delayed calls; the Frame event (UI
+   waits on the wall clock). AddComponent on an active object runs Awake and OnEnable at once, as
+   Unity does. A frame: drain the main-thread SynchronizationContext; Start before a component's
+   first Update; Update; coroutines; LeanTween delayed calls; the Frame event (UI
    Toolkit); then the objects destroyed this frame go; the keys pressed for the frame are released.
    Engine messages are found by reflection by name on the component's runtime type; an exception
    thrown by one is logged through Debug.LogException and the frame goes on, as in Unity. */
@@ -67,7 +67,6 @@ namespace UnityEngine
 
         static readonly List<GameObject> s_gameObjects = new List<GameObject>();
         static readonly List<Component> s_components = new List<Component>();
-        static readonly List<Component> s_pendingAwake = new List<Component>();
         static readonly List<Object> s_destroyQueue = new List<Object>();
         static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         static readonly EngineSynchronizationContext s_context = new EngineSynchronizationContext();
@@ -83,7 +82,6 @@ namespace UnityEngine
         internal static void RegisterComponent(Component c) => s_components.Add(c);
         internal static void UnregisterComponent(Component c) => s_components.Remove(c);
         internal static GameObject[] AllGameObjects() => s_gameObjects.ToArray();
-        internal static void QueueAwake(Component c) => s_pendingAwake.Add(c);
         internal static void QueueDestroy(Object o) => s_destroyQueue.Add(o);
 
         // ---- boot ------------------------------------------------------------------------------
@@ -145,13 +143,6 @@ namespace UnityEngine
                 s_time += s_deltaTime;
                 Input.BeginFrame();
                 s_context.Drain();
-
-                var pending = s_pendingAwake.ToArray();
-                s_pendingAwake.Clear();
-                foreach (var c in pending)
-                    if (!c.m_destroyed && !c.m_awakened) { c.m_awakened = true; SendMessage(c, "Awake"); }
-                foreach (var c in pending)
-                    if (!c.m_destroyed) c.RefreshEnabledState();
 
                 foreach (var c in s_components.ToArray())
                 {
@@ -380,7 +371,6 @@ namespace UnityEngine
             foreach (var go in AllGameObjects()) Safe(() => TearDownGameObject(go));
             s_gameObjects.Clear();
             s_components.Clear();
-            s_pendingAwake.Clear();
             s_destroyQueue.Clear();
             s_coroutines.Clear();
             s_context.Clear();

@@ -1,6 +1,7 @@
 /* Stand-in for UnityEngine.GameObject: a named object of the one open scene that holds its
    components (a Transform, or a RectTransform when asked for, first). AddComponent creates the
-   component at once; its Awake and OnEnable run at the start of the next frame. SetActive sends
+   component at once and, as Unity does, runs its Awake and OnEnable at once when the object is
+   active (on an inactive object they wait for its activation). SetActive sends
    OnEnable/OnDisable at once to the components of the subtree whose active-in-hierarchy state
    changes (a component not yet awake there gets Awake first), and deactivation stops their
    coroutines. Destroy tears down the object, its components and its children. */
@@ -86,7 +87,7 @@ namespace UnityEngine
             c.m_gameObject = this;
             m_components.Add(c);
             EngineHost.RegisterComponent(c);
-            EngineHost.QueueAwake(c);
+            if (activeInHierarchy) EngineHost.Awaken(c);
             return c;
         }
 
