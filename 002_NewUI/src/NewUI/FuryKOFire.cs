@@ -68,10 +68,11 @@ namespace NewUI
                 // gone and builds again.
                 if (!mat) Build();
                 // The one-entry list is reused across calls, so each Apply replaces the whole
-                // filter chain with exactly one function rather than appending to it.
+                // filter chain with exactly one function rather than appending to it; the element
+                // gets a copy, so a later Apply on another element leaves its filter as it is.
                 list.Clear();
                 list.Add(new FilterFunction(flames ? flameDef : burnDef));
-                ve.style.filter = new StyleList<FilterFunction>(list);
+                ve.style.filter = new StyleList<FilterFunction>(new List<FilterFunction>(list));
                 return true;
             }
             catch (System.Exception e)
