@@ -33,11 +33,11 @@ namespace NewUI
         void Start()
         {
             root = GetComponent<UIDocument>().rootVisualElement;
-            var hud = Layer("combat-hud");
+            var hud = UltraFinisher.Layer("combat-hud");
             // No fight fills the cards in this build: they show the default clan.
             opponent = new FightCard(hud, "opponent", Clan.Default, 58f, 10f, CardSize);
             player = new FightCard(hud, "player", Clan.Default, 26f, 52f, CardSize);
-            result = Layer("result");
+            result = UltraFinisher.Layer("result");
             result.style.display = DisplayStyle.None;
             modeLogo = new VisualElement { name = "mode-logo", pickingMode = PickingMode.Ignore };
             modeLogo.style.position = Position.Absolute;
@@ -47,18 +47,9 @@ namespace NewUI
             modeLogo.style.height = 100f;
             result.Add(modeLogo);
             hud.Add(result);
-            fxLayer = Layer("fx-layer");
+            fxLayer = UltraFinisher.Layer("fx-layer");
             hud.Add(fxLayer);
             root.Add(hud);
-        }
-
-        static VisualElement Layer(string name)
-        {
-            var e = new VisualElement { name = name, pickingMode = PickingMode.Ignore };
-            e.style.position = Position.Absolute;
-            e.style.width = Length.Percent(100f);
-            e.style.height = Length.Percent(100f);
-            return e;
         }
 
         public bool IsResultShown => result != null && result.panel != null && result.resolvedStyle.display != DisplayStyle.None;

@@ -3,7 +3,7 @@
  * by side and an effects layer over them; once the cards are laid out, the winner's clan logo
  * plays the Fury KO on the loser's card (the Fury KO is the one finisher this build holds), and
  * the stage closes when the effect is done. PlayFury stages a Fury KO between two cards on a layer,
- * for this stage and for the combat HUD.
+ * and Layer makes a layer covering its parent, for this stage and for the combat HUD.
  */
 using System;
 using UI.Foundation;
@@ -53,20 +53,25 @@ namespace NewUI
             }, settings);
         }
 
+        /// <summary>A layer covering its parent that takes no input.</summary>
+        internal static VisualElement Layer(string name)
+        {
+            var e = new VisualElement { name = name, pickingMode = PickingMode.Ignore };
+            e.style.position = Position.Absolute;
+            e.style.width = Length.Percent(100f);
+            e.style.height = Length.Percent(100f);
+            return e;
+        }
+
         void Start()
         {
-            var stage = new VisualElement { name = "ultra-finisher-stage", pickingMode = PickingMode.Ignore };
-            stage.style.width = Length.Percent(100f);
-            stage.style.height = Length.Percent(100f);
+            var stage = Layer("ultra-finisher-stage");
             Clan won = clan ?? Clan.Default;
             var left = new FightCard(stage, "left", invert ? Clan.Default : won, 25f, 30f, set.PreviewCardSize);
             var right = new FightCard(stage, "right", invert ? won : Clan.Default, 62f, 30f, set.PreviewCardSize);
             winner = invert ? right : left;
             loser = invert ? left : right;
-            layer = new VisualElement { name = "fx-layer", pickingMode = PickingMode.Ignore };
-            layer.style.position = Position.Absolute;
-            layer.style.width = Length.Percent(100f);
-            layer.style.height = Length.Percent(100f);
+            layer = Layer("fx-layer");
             stage.Add(layer);
             GetComponent<UIDocument>().rootVisualElement.Add(stage);
             // The cards have no geometry before the frame's layout pass, so the play starts on it.
