@@ -7,7 +7,8 @@
  *         GET files/<name> (files/ folder), GET status.json, GET play, GET discord (the discord section's pages),
  *         GET site/<path> (the game's site: a page naming the path, kept in SitePagesVisited).
  * API:    POST api/ with form field requests=[{"call":name,"params":{...}}] -> {name: {"data":{...},"errors":[{"id","code"}]}}.
- *         Non-"auth." calls need "Authorization: Bearer <access_token>", else the whole POST answers 401.
+ *         Calls other than "auth." ones and the public "general.config" need "Authorization: Bearer <access_token>",
+ *         else the whole POST answers 401.
  * Calls:  auth.token {code, code_verifier, redirect_uri} -> {access_token, refresh_token, expires_in, player_id}
  *         auth.refresh {refresh_token} -> same keys
  *         player.get {} -> {id, name, levelNumber, registrationTime, isFriend, grade, pictureURL}
@@ -51,6 +52,8 @@ namespace GameServer
         public int MaxConcurrentApiPosts { get { lock (gate) return maxInFlight; } }
         public List<string[]> ApiBatches { get { lock (gate) return new List<string[]>(batches); } }
         public string LastAuthorization { get { lock (gate) return lastAuthorization; } }
+        public int FileRequests { get { lock (gate) return fileRequests; } }
+        int fileRequests;
 
         Server(string dataFile, string filesDir, int port)
         {
@@ -124,7 +127,7 @@ namespace GameServer
                 else if (path == "weblogin") WebLogin(req, res);
                 else if (path.StartsWith("site/")) SitePage(req, res);
                 else if (path == "status.json") Send(res, 200, "application/json", Status().ToJsonString());
-                else if (path.StartsWith("files/")) ServeFile(res, path.Substring(6));
+                else if (path.StartsWith("files/")) { lock (gate) fileRequests++; ServeFile(res, path.Substring(6)); }
                 else if (path == "play" || path == "discord")
                     Send(res, 200, "text/html; charset=utf-8", "<!doctype html><html><body><h2>" + path + "</h2><p>"
                         + WebUtility.HtmlEncode(req.Url.Query) + "</p></body></html>");
@@ -165,7 +168,7 @@ namespace GameServer
                 lock (gate)
                 {
                     int player = PlayerFor(auth);
-                    bool needsToken = calls.Exists(c => !c.Name.StartsWith("auth."));
+                    bool needsToken = calls.Exists(c => !c.Name.StartsWith("auth.") && c.Name != "general.config");
                     answer = needsToken && player == 0 ? null : RunBatch(calls, player).ToJsonString();
                 }
             }

@@ -3,13 +3,23 @@
  * driven through MissionsView and its presenter, and checked in the text dump of the open documents.
  */
 using System;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
 
-public class MissionsTests : LoggedInTest
+public class MissionsTests : ServerTest
 {
+    public MissionsTests()
+    {
+        // As in a fresh program, the screen's static caches (level rewards, dare players) start empty.
+        foreach (FieldInfo f in typeof(MissionsView).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            if (f.GetValue(null) is IDictionary cache) cache.Clear();
+        Login();
+    }
+
     static string Dump() => UIDump.DumpOpenDocuments();
 
     static bool Shows(string text) => Dump().Contains("\"" + text + "\"");

@@ -29,6 +29,7 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static string version => "1.0.0";
         public static string persistentDataPath => EngineHost.DataPath;
+        public static int targetFrameRate { get; set; } = -1;
 
         public static event LogCallback logMessageReceived;
 
@@ -57,6 +58,16 @@ namespace UnityEngine
 
         /// <summary>The part clear of notches, in pixels from the bottom left: the whole screen unless set.</summary>
         public static Rect safeArea { get => s_safeArea ?? new Rect(0f, 0f, width, height); set => s_safeArea = value; }
+
+        public static bool fullScreen { get; set; }
+
+        // The window takes the size at once: there is no real window to resize.
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreen = fullscreen;
+        }
 
         public static void GetDisplayLayout(List<DisplayInfo> displayLayout)
         {
