@@ -12,15 +12,6 @@ public class ClintCityPassView
     public bool IsFeatureUnlocked(PassFeature feature)
     {
         Player p = PlayerMng.Instance != null ? PlayerMng.Instance.Player : null;
-        return p != null && p.LevelNumber >= UnlockLevel(feature);
-    }
-
-    static int UnlockLevel(PassFeature feature)
-    {
-        switch (feature)
-        {
-            case PassFeature.Seasons: return SeasonsLevel;
-            default: return int.MaxValue;
-        }
+        return p != null && feature == PassFeature.Seasons && p.LevelNumber >= SeasonsLevel;
     }
 }

@@ -2162,7 +2162,6 @@ public class MissionsView : View
         siteTiers.Clear();
         descQueue.Clear();
         descAsked.Clear();
-        descInFlight = 0;
         trackBox.Clear();
         sitePrisma = null;
         trackBox.AddToClassList("stack");

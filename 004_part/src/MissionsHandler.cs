@@ -35,10 +35,12 @@ public static class MissionsHandler
         ServerCalls.Send("missions.levels", null, d => done(ServerCalls.List(d, "levels", l => new SeasonLevel(l))));
     }
 
+    /// <summary>A failed call answers null lists, so the caller knows the level is done with.</summary>
     public static void GetSeasonLevelReward(SeasonLevel level, Action<List<Reward>, List<string>> done)
     {
         ServerCalls.Send("missions.levelReward", new Dictionary<string, object> { ["level"] = level.ID },
-            d => done(ServerCalls.List(d, "rewards", r => new Reward(r)), ServerCalls.List(d, "lines", l => l.Raw as string)));
+            d => done(ServerCalls.List(d, "rewards", r => new Reward(r)), ServerCalls.List(d, "lines", l => l.Raw as string)),
+            _ => done(null, null));
     }
 
     public static void ClaimSeasonLevelReward(SeasonLevel level, Action<List<Reward>> done)

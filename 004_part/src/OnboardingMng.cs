@@ -9,7 +9,7 @@ public class OnboardingMng
     static OnboardingMng instance;
     public static OnboardingMng Instance => instance ?? (instance = new OnboardingMng());
 
-    public bool FirstStepDone => SaveHandler.GetValue<bool>(FirstStepKey);
+    bool FirstStepDone => SaveHandler.GetValue<bool>(FirstStepKey);
 
     public void DoneFirstOnboardingStep()
     {

@@ -13,17 +13,15 @@ public class SoundMng
     static SoundMng instance;
     public static SoundMng Instance => instance ?? (instance = new SoundMng());
 
-    public string Playing { get; private set; }
-    public bool Looping { get; private set; }
+    string playing;
 
     public void PlayMusic(string pattern, bool loop)
     {
         var rx = new Regex("^" + Regex.Escape(pattern).Replace("\\*", ".*") + "$");
-        Looping = loop;
-        if (Playing != null && rx.IsMatch(Playing)) return;
+        if (playing != null && rx.IsMatch(playing)) return;
         string[] matching = Tracks.Where(t => rx.IsMatch(t)).ToArray();
         if (matching.Length == 0) return;
-        Playing = matching[Random.Range(0, matching.Length)];
-        Debug.Log("Music: " + Playing + (loop ? " (loop)" : ""));
+        playing = matching[Random.Range(0, matching.Length)];
+        Debug.Log("Music: " + playing + (loop ? " (loop)" : ""));
     }
 }

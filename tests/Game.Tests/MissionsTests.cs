@@ -156,6 +156,7 @@ public class MissionsTests : ServerTest
     public void ClaimAllThenOneLevelShowsTheRewardsAndRedrawsTheTrack()
     {
         var view = Open();
+        Server.ResponseDelayMs = 40;
         Click("3", "track");
         Until(() => Shows("Claim all (7)"));
         Assert.True(Shows("Unlocked: claim it now"));
@@ -164,6 +165,7 @@ public class MissionsTests : ServerTest
         Assert.Equal(7, Dump().Split("VisualElement .rw-cell").Length - 1);
         Assert.DoesNotContain(".stier .ready", Dump());
         Assert.Equal(2, Server.ApiBatches.Count(b => b.Contains("missions.claimAll")));
+        Assert.Equal(3, Server.MaxCallsInFlight("missions.levelReward"));
         Click("Collect");
 
         Server.ProgressMission(131, 2);   // one more season level
