@@ -20,6 +20,9 @@ public class HomeScene : UITKView<HomeScene>, IHomeScreen
 
     public HomeView HomeView => global::HomeView.Instance;
 
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    static void Boot() => _ = Instance;
+
     protected override void Awake()
     {
         base.Awake();
