@@ -1,7 +1,8 @@
 /*
  * The modal alert popup: a title, a text and an OK button over a scrim, on its own UI document.
  * It is the game's IPopups, registered before the first scene loads; Closed fires when the player
- * closes it (button or scrim). Showing it again while open replaces the texts.
+ * closes it (button, scrim, or Escape as a desktop layer). Showing it again while open replaces the
+ * texts.
  */
 using System;
 using UnityEngine;
@@ -55,6 +56,12 @@ public class GenericPopupView : MonoBehaviour, IPopups
         layer.style.flexGrow = 1;
     }
 
+    // Going away while open closes it, so its desktop layer and Closed listeners are not left behind.
+    void OnDestroy()
+    {
+        Close();
+    }
+
     void Update()
     {
         VisualElement root = document.rootVisualElement;
@@ -68,6 +75,7 @@ public class GenericPopupView : MonoBehaviour, IPopups
         this.title.text = title;
         this.text.text = text;
         IsOpen = true;
+        DesktopCancel.Open((int)document.sortingOrder, Close);
         Update();
     }
 
@@ -80,6 +88,7 @@ public class GenericPopupView : MonoBehaviour, IPopups
     {
         if (!IsOpen) return;
         IsOpen = false;
+        DesktopCancel.Close(Close);
         Update();
         Closed?.Invoke();
     }

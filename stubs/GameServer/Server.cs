@@ -48,6 +48,7 @@ namespace GameServer
 
         // Test hooks
         public int ResponseDelayMs { get; set; }
+        public readonly System.Collections.Concurrent.ConcurrentDictionary<string, int> CallDelayMs = new System.Collections.Concurrent.ConcurrentDictionary<string, int>();
         public int MaxConcurrentApiPosts { get { lock (gate) return maxInFlight; } }
         public List<string[]> ApiBatches { get { lock (gate) return new List<string[]>(batches); } }
         public string LastAuthorization { get { lock (gate) return lastAuthorization; } }
@@ -161,7 +162,8 @@ namespace GameServer
             string answer;
             try
             {
-                if (ResponseDelayMs > 0) await Task.Delay(ResponseDelayMs);
+                int delay = ResponseDelayMs + calls.Sum(c => CallDelayMs.TryGetValue(c.Name, out int ms) ? ms : 0);
+                if (delay > 0) await Task.Delay(delay);
                 lock (gate)
                 {
                     int player = PlayerFor(auth);

@@ -36,20 +36,20 @@ public class ApiTests : ServerTest
     public void PriorityFirstAtMostFourAtOnceAndCancelledNeverRuns()
     {
         Login();
-        Server.ResponseDelayMs = 150;
+        Server.CallDelayMs["player.get"] = 400;
         var log = new List<string>();
-        for (int i = 0; i < 4; i++) API.DoSingleApiCall(Call("player.get", log));
-        API.DoSingleApiCall(Call("general.config", log));
+        for (int i = 0; i < 3; i++) API.DoSingleApiCall(Call("player.get", log));
+        API.DoSingleApiCall(Call("general.config", log));          // the one slot that frees first
+        API.DoSingleApiCall(Call("discord.inviteCreate", log));
         long cancelled = API.DoSingleApiCall(Call("discord.token", log));
         API.DoPriorityApiCall(Call("status.get", log));
         API.CancelAPIRequest(cancelled);
         Assert.True(EngineHost.RunUntil(() => log.Count == 6));
 
         Assert.Equal(4, Server.MaxConcurrentApiPosts);
-        List<string> order = Server.ApiBatches.Select(b => b[0]).ToList();
-        Assert.True(order.IndexOf("status.get") < order.LastIndexOf("general.config"));
-        Assert.DoesNotContain("discord.token", order);
-        Assert.DoesNotContain(log, l => l.StartsWith("discord.token"));
+        Assert.Equal(new[] { "general.config", "status.get", "discord.inviteCreate" }, log.Take(3));
+        Assert.DoesNotContain(Server.ApiBatches, b => b[0] == "discord.token");
+        Assert.DoesNotContain("discord.token", log);
     }
 
     [Fact]

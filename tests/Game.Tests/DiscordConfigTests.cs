@@ -5,7 +5,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-public class DiscordConfigTests
+public class DiscordConfigTests : EngineTest
 {
     [Fact]
     public void ParsePublishesTheSectionAndSocialFallsBack()

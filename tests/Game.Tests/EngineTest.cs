@@ -16,6 +16,8 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         EngineHost.Reset();
+        // The game's service registry is static too: each test registers what it uses.
+        ((System.Collections.IDictionary)typeof(Services).GetField("registered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         EngineHost.DataPath = DataDir;
         EngineHost.ResourcesRoot = null;
     }

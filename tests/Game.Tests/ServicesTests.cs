@@ -4,7 +4,7 @@
 using System;
 using Xunit;
 
-public class ServicesTests
+public class ServicesTests : EngineTest
 {
     sealed class FakeToasts : IToasts
     {
