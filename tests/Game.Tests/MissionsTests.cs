@@ -27,10 +27,9 @@ public class MissionsTests : ServerTest
     static void Until(Func<bool> done) => Assert.True(EngineHost.RunUntil(done, 3000), Dump());
 
     // The screen opened as its scene would, once its blocks have all come in.
-    static MissionsView Open(Action<MissionsView> before = null)
+    static MissionsView Open()
     {
         var view = View.Open<MissionsView>();
-        before?.Invoke(view);
         Until(() => Shows("Lena dared you") && Shows("Your box is ready") && !Dump().Contains("stier-wait"));
         return view;
     }
