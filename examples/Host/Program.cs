@@ -19,6 +19,7 @@ static class Program
     // The screens that can be opened by name, as loading their scene would.
     static readonly Dictionary<string, Action> Screens = new Dictionary<string, Action>
     {
+        { "missions", () => View.Open<MissionsView>() },
         { "furyko", () => NewUI.FuryKO.Preview() },
     };
 
@@ -49,7 +50,7 @@ static class Program
         uiCamera.AddComponent<Camera>();
         uiCamera.AddComponent<CameraUI>();
         foreach (Type manager in new[] { typeof(SettingsMng), typeof(ServerMng), typeof(PlayerMng), typeof(ScenesMng), typeof(BattleMng),
-            typeof(MainThreadManager), typeof(KeyboardMng), typeof(FirebaseMng), typeof(NewUI.HomeToastView), typeof(InitMng), typeof(GameMng) })
+            typeof(MainThreadManager), typeof(KeyboardMng), typeof(MissionsProgressMng), typeof(FirebaseMng), typeof(NewUI.HomeToastView), typeof(InitMng), typeof(GameMng) })
             new GameObject(manager.Name).AddComponent(manager);
         EngineHost.RunBootMethods(game, RuntimeInitializeLoadType.AfterSceneLoad);
 
