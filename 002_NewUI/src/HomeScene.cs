@@ -26,6 +26,7 @@ public class HomeScene : UITKView<HomeScene>, IHomeScreen
     protected override void Awake()
     {
         base.Awake();
+        Root.pickingMode = PickingMode.Ignore;   // a backdrop: Escape's popup search skips it
         Services.Register<IHomeScreen>(this);
     }
 

@@ -16,11 +16,45 @@ using UnityEngine.UIElements;
 
 static class Program
 {
-    // The screens that can be opened by name, as loading their scene would.
+    static GameServer.Server server;
+
+    // The screens that can be opened by name, as loading their scene would. "progressed" stands for
+    // a fight that progresses missions, through the in-process server stand-in's test hook.
     static readonly Dictionary<string, Action> Screens = new Dictionary<string, Action>
     {
         { "furyko", () => NewUI.FuryKO.Preview() },
+        { "progressed", () =>
+            {
+                if (server == null) { Debug.LogError("[Host] progressed needs the in-process server"); return; }
+                server.ProgressMission(111, 1);
+                server.ProgressMission(101, 2);
+                server.ProgressMission(171, 1);
+            } },
+        { "objectives", () =>
+            {
+                EngineHost.RunUntil(() => MissionsProgressMng.Instance.Objectives != null, 500);
+                ProgressedMissionsUITKView.Instance.ShowObjectiveList();
+            } },
+        { "contract", () => ContractHandler.Refresh(() => ProgressedMissionsUITKView.Instance.ShowContractTasks(ContractHandler.Last)) },
+        { "formatinfos", () => UR.Game.Screens.FormatInfos.DeckFormat.Load(1, FormatInfosUITKView.Instance.Show) },
+        { "grades", () =>
+            {
+                EngineHost.RunUntil(() => CardsDB.Instance != null, 500);
+                NewUI.GradesModal.Show(PlayerMng.Instance.Player);
+            } },
     };
+
+    // A boot scene object beside its UI document, with the serialized fields its scene sets.
+    static T SceneView<T>(float sortingOrder) where T : MonoBehaviour
+    {
+        var go = new GameObject(typeof(T).Name);
+        UIDocument document = go.AddComponent<UIDocument>();
+        document.sortingOrder = sortingOrder;
+        T view = go.AddComponent<T>();
+        typeof(T).GetField("document", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, document);
+        typeof(T).GetField("themeStyleSheet", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, Resources.Load<StyleSheet>("UITK/Theme"));
+        return view;
+    }
 
     static int Main(string[] args)
     {
@@ -33,7 +67,6 @@ static class Program
             else screen = args[i];
         }
 
-        GameServer.Server server = null;
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UR_SERVER_URL")))
         {
             server = GameServer.Server.Start();
@@ -49,8 +82,10 @@ static class Program
         uiCamera.AddComponent<Camera>();
         uiCamera.AddComponent<CameraUI>();
         foreach (Type manager in new[] { typeof(SettingsMng), typeof(ServerMng), typeof(PlayerMng), typeof(ScenesMng), typeof(BattleMng),
-            typeof(MainThreadManager), typeof(KeyboardMng), typeof(FirebaseMng), typeof(NewUI.HomeToastView), typeof(InitMng), typeof(GameMng) })
+            typeof(MainThreadManager), typeof(KeyboardMng), typeof(FirebaseMng), typeof(NewUI.HomeToastView), typeof(MissionsProgressMng), typeof(InitMng), typeof(GameMng) })
             new GameObject(manager.Name).AddComponent(manager);
+        SceneView<ProgressedMissionsUITKView>(60f);
+        SceneView<FormatInfosUITKView>(50f);
         EngineHost.RunBootMethods(game, RuntimeInitializeLoadType.AfterSceneLoad);
 
         if (!EngineHost.RunUntil(() => PlayerMng.Instance.Player != null, 5000))

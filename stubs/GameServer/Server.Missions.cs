@@ -20,7 +20,7 @@
  *         dares.accept {id} -> {dare}     dares.decline {id} -> {}     dares.start {target} -> {dare}
  *         dares.playerMissions {player} -> {dareable, reason, missions: [{idMission, quantity}]}
  *         community.followedOnline {} -> {players, hasNext}     community.player {id} -> {player}
- *         cards.collection {} -> {cards: [{id, name, level}]}   news.get {} -> {mobileBackground1URL}
+ *         cards.collection {} -> {cards: [{id, name, level}], total}   news.get {} -> {mobileBackground1URL}
  * Error ids: 20 level_locked, 21 level_claimed, 30 box_locked, 40 unknown_dare, 41 dare_already_active, 42 not_dareable,
  *            43 unknown_player.
  * Test hooks: ProgressMission(id, amount) adds to the player's progress on a mission, as a fight would;
@@ -127,7 +127,11 @@ namespace GameServer
                 if (!players.ContainsKey(id)) throw new CallError(43, "unknown_player");
                 return new JsonObject { ["player"] = Community(id) };
             };
-            handlers["cards.collection"] = (player, p) => new JsonObject { ["cards"] = new JsonArray(collection.Select(id => cards[(int)id].DeepClone()).ToArray()) };
+            handlers["cards.collection"] = (player, p) => new JsonObject
+            {
+                ["cards"] = new JsonArray(collection.Select(id => cards[(int)id].DeepClone()).ToArray()),
+                ["total"] = cards.Count
+            };
             handlers["news.get"] = (player, p) => new JsonObject { ["mobileBackground1URL"] = Absolute("files/" + Str(news, "mobileBackground1URL")) };
         }
 

@@ -1,0 +1,10 @@
+/*
+ * The platform's layout of the grades modal: mounting it.
+ */
+namespace NewUI
+{
+    public interface IGradesModalComposition
+    {
+        void Mount();
+    }
+}
