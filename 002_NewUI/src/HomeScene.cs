@@ -26,7 +26,6 @@ public class HomeScene : UITKView<HomeScene>, IHomeScreen
     protected override void Awake()
     {
         base.Awake();
-        Root.pickingMode = PickingMode.Ignore;   // a backdrop: Escape's popup search skips it
         Services.Register<IHomeScreen>(this);
     }
 

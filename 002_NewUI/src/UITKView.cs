@@ -1,8 +1,9 @@
 /*
  * Base of the plain UI Toolkit views that are MonoBehaviour singletons over the UIDocument of their
  * GameObject: Instance is the view the boot scene made, or a new object with its UIDocument made on
- * first use and awake at once, so its root is there. Sheet replaces the view's tree with a titled
- * sheet over a scrim; Close empties it.
+ * first use and awake at once, so its root is there. The root lets clicks through (the key and
+ * click-away routing then takes the view for a screen layer, not a popup) except while Sheet shows
+ * a titled sheet over a scrim; Close empties it.
  */
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -23,6 +24,7 @@ public abstract class UITKView<T> : MonoBehaviour where T : UITKView<T>
                 go.AddComponent<UIDocument>();
                 instance = go.AddComponent<T>();
                 go.SetActive(true);
+                instance.Root.pickingMode = PickingMode.Ignore;
             }
             return instance;
         }
@@ -43,6 +45,7 @@ public abstract class UITKView<T> : MonoBehaviour where T : UITKView<T>
     protected VisualElement Sheet(string title, string classes)
     {
         Root.Clear();
+        Root.pickingMode = PickingMode.Position;
         var scrim = UITK.E("scrim on");
         UITK.OnClick(scrim, Close);
         Root.Add(scrim);
@@ -58,5 +61,9 @@ public abstract class UITKView<T> : MonoBehaviour where T : UITKView<T>
         return body;
     }
 
-    public void Close() => Root.Clear();
+    public void Close()
+    {
+        Root.Clear();
+        Root.pickingMode = PickingMode.Ignore;
+    }
 }

@@ -2,7 +2,8 @@
  * The prize preview popup: a sheet over a scrim with a title, a subtitle and one cell per prize
  * (a card thumbnail, a currency or a card back, and its label), plus an optional call-to-action
  * such as "Claim all (n)". Server reward lines ("<sprite name=clintz> 500 Clintz", "card:12 Vex")
- * become cells through FromServerLine. The popup has its own UI document above the screens.
+ * become cells through FromServerLine. The popup has its own UI document above the screens, whose
+ * root takes clicks only while the popup is open.
  */
 using System;
 using System.Collections.Generic;
@@ -42,7 +43,14 @@ namespace NewUI
             root.Clear();
             var scrim = UITK.E("scrim on");
             var sheet = UITK.E("sheet gp-sheet rwp-sheet on");
-            void Close() => UITK.CloseSheet(scrim, sheet, () => { scrim.RemoveFromHierarchy(); sheet.RemoveFromHierarchy(); onClosed?.Invoke(); });
+            void Close() => UITK.CloseSheet(scrim, sheet, () =>
+            {
+                scrim.RemoveFromHierarchy();
+                sheet.RemoveFromHierarchy();
+                root.pickingMode = PickingMode.Ignore;
+                onClosed?.Invoke();
+            });
+            root.pickingMode = PickingMode.Position;
             UITK.OnClick(scrim, Close);
             root.Add(scrim);
 
