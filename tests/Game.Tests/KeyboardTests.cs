@@ -82,7 +82,7 @@ public class KeyboardTests : EngineTest
     }
 
     [Fact]
-    public void EscapeFallsBackToTheDesktopLayerThenTheTopScrim()
+    public void EscapeFallsBackToTheDesktopLayerThenTheTopScrimThenHome()
     {
         GenericPopupView.Instance.Show("Title", "Text");
         keyboard.TriggerEscape();
@@ -98,5 +98,9 @@ public class KeyboardTests : EngineTest
         Assert.True(keyboard.AnyModalOpen());
         keyboard.TriggerEscape();
         Assert.False(keyboard.AnyModalOpen());
+
+        HomeView.Instance.gameObject.SetActive(false);   // a screen is open over the home
+        keyboard.TriggerEscape();
+        Assert.True(HomeView.Instance.isActiveAndEnabled);
     }
 }
