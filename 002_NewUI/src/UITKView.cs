@@ -61,7 +61,7 @@ public abstract class UITKView<T> : MonoBehaviour where T : UITKView<T>
         return body;
     }
 
-    public void Close()
+    public virtual void Close()
     {
         Root.Clear();
         Root.pickingMode = PickingMode.Ignore;

@@ -21,7 +21,7 @@ public class UIShell : IUIShell
     public bool TryCancelTopLayer()
     {
         if (!SettingsView.Instance.IsOpen) return false;
-        SettingsView.Instance.Hide();
+        SettingsView.Instance.Close();
         return true;
     }
 
