@@ -26,22 +26,21 @@ public class BootScreens : MonoBehaviour, IBootScreens
     readonly List<string> bugReportLog = new List<string>();
     public IReadOnlyList<string> BugReportLog { get { return bugReportLog; } }
 
-    UIDocument document;
-    readonly VisualElement layer = new VisualElement();
+    VisualElement root;
 
     void Awake()
     {
         DontDestroyOnLoad(gameObject);
-        document = gameObject.AddComponent<UIDocument>();
+        UIDocument document = gameObject.AddComponent<UIDocument>();
         document.sortingOrder = 90;
+        root = document.rootVisualElement;
+        Refresh();
     }
 
-    void Update()
+    // The document is shown only while it holds the intro or a prompt.
+    void Refresh()
     {
-        VisualElement root = document.rootVisualElement;
-        if (root == null) return;
-        if (layer.parent == null) root.Add(layer);
-        root.style.display = layer.childCount > 0 ? DisplayStyle.Flex : DisplayStyle.None;
+        root.style.display = root.childCount > 0 ? DisplayStyle.Flex : DisplayStyle.None;
     }
 
     public void ShowIntro(Action onDone)
@@ -49,7 +48,8 @@ public class BootScreens : MonoBehaviour, IBootScreens
         var intro = new VisualElement();
         intro.AddToClassList("boot-intro");
         intro.Add(new Label(T._("Loading...")));
-        layer.Add(intro);
+        root.Add(intro);
+        Refresh();
         StartCoroutine(Intro(intro, onDone));
     }
 
@@ -57,6 +57,7 @@ public class BootScreens : MonoBehaviour, IBootScreens
     {
         yield return new WaitForSecondsRealtime(IntroSeconds);
         intro.RemoveFromHierarchy();
+        Refresh();
         onDone?.Invoke();
     }
 
@@ -72,12 +73,13 @@ public class BootScreens : MonoBehaviour, IBootScreens
         popup.AddToClassList("twofa");
         var field = new TextField();
         field.AddToClassList("twofa-code");
-        Action<Action> close = then => { popup.RemoveFromHierarchy(); then(); };
+        Action<Action> close = then => { popup.RemoveFromHierarchy(); Refresh(); then(); };
         popup.Add(new Label(T._("Enter the code we sent you")));
         popup.Add(field);
         popup.Add(new Button(() => close(() => onCode(field.value))) { text = T._("Validate") });
         popup.Add(new Button(() => close(onChoiceA)) { text = T._("Not now") });
         popup.Add(new Button(() => close(onChoiceB)) { text = T._("Cancel") });
-        layer.Add(popup);
+        root.Add(popup);
+        Refresh();
     }
 }
