@@ -1,8 +1,9 @@
 /*
  * The home scene, there for the whole game. Its UI document, under every screen, holds the home
  * background: the home art (Resources "UITK/Hub/home-bg"), or a server picture a screen loads onto
- * it. HomeView is the home page above it. It is the game's IHomeScreen, registered on Awake:
- * OnHome closes the open screen and shows the home page on its background.
+ * it. HomeView is the home page above it. It is the game's IHomeScreen, registered on Awake, and
+ * Live unless a fight or the Rift is open: OnHome closes the open screen and shows the home page on
+ * its background. It names the open screen to the presence as its section.
  */
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -14,7 +15,7 @@ public class HomeScene : UITKView<HomeScene>, IHomeScreen
 
     protected override float SortingOrder => -100f;
 
-    public bool Live => isActiveAndEnabled;
+    public bool Live => isActiveAndEnabled && !BattleMng.Presentation.SceneOpen && !Views.Shell.RiftLive;
 
     public Texture2D HomeBackground => Resources.Load<Texture2D>("UITK/Hub/home-bg");
 
@@ -27,6 +28,7 @@ public class HomeScene : UITKView<HomeScene>, IHomeScreen
     {
         base.Awake();
         Services.Register<IHomeScreen>(this);
+        DiscordPresenceService.HomeSection = () => View.Current != null ? View.Current.GetType().Name : null;
     }
 
     public void OnHome()

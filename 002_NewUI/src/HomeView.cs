@@ -1,7 +1,8 @@
 /*
  * The home page: the logged-in player's avatar, name and level, and the entry to the missions
  * screen, whose notification dot (season rewards to claim, or Kate's box ready to open) is
- * redrawn by RefreshNotificationsIcons. It redraws itself when the player loads or changes.
+ * redrawn by RefreshNotificationsIcons, with the dock below it. It redraws itself when the player
+ * loads or changes.
  */
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -51,6 +52,7 @@ public class HomeView : UITKView<HomeView>
         if (missionsEntry == null) return;
         missionsEntry.Q(null, "notif-dot")?.RemoveFromHierarchy();
         if (shown == null) return;
+        DockView.Instance.RefreshNotifications();
         var entry = missionsEntry;
         MissionsHandler.LoadSeasonInfos((season, player) =>
         {

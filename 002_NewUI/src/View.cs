@@ -1,11 +1,11 @@
 /*
  * Base of the game's screens: a MonoBehaviour beside the screen's UIDocument. When the screen
- * opens (its object is enabled) it runs PreInitialize as a coroutine, then
- * PostInitializeWithAnimationsDone. Open does what loading a screen's scene does: it closes the
- * open screen, hides the home page, creates the screen's object with its UIDocument and sets the
- * screen's serialized UIDocument and StyleSheet fields (the document, the theme sheet Resources
- * "UITK/Theme") as the scene file does; one-shot settings can be made on the returned screen before
- * its first frame.
+ * opens (its object is enabled) it tells the presence it mounted and runs PreInitialize as a
+ * coroutine, then PostInitializeWithAnimationsDone. Open does what loading a screen's scene does:
+ * it closes the open screen, hides the home page, creates the screen's object with its UIDocument
+ * and sets the screen's serialized UIDocument and StyleSheet fields (the document, the theme sheet
+ * Resources "UITK/Theme") as the scene file does; one-shot settings can be made on the returned
+ * screen before its first frame.
  */
 using System;
 using System.Collections;
@@ -27,6 +27,7 @@ public abstract class View : MonoBehaviour
     void OnEnable()
     {
         Current = this;
+        DiscordPresenceService.OnScreenMounted(GetType().Name);
         StartCoroutine(Initialize());
     }
 

@@ -47,7 +47,7 @@ public class GameMng : MonoBehaviour
         Coroutines.SecureStart(CheckIfShouldDailyRefresh(), ref checkIfShouldDailyRefreshCr);
 
         // Boot/splash owns the game from here; once the intro finishes it hands the connect off.
-        Views.Boot.ShowIntro(() => ServerMng.Instance.Connect());
+        Views.Boot.ShowIntro(() => { ServerMng.Instance.Connect(); HomeScreen.Instance.OnHome(); });
     }
 
     public void StopGame()

@@ -1,6 +1,6 @@
 /*
- * The game's boot from GameMng.OnEnable: saved settings, the intro, the login, the bug-report log
- * and the daily refresh.
+ * The game's boot from GameMng.OnEnable: saved settings, the intro, the login onto the home page, the
+ * bug-report log and the daily refresh.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ using Xunit;
 public class BootTests : ServerTest
 {
     [Fact]
-    public void BootAppliesSettingsShowsTheIntroThenLogsIn()
+    public void BootAppliesSettingsShowsTheIntroThenLogsInOnTheHomePage()
     {
         SaveHandler.SetValue("SETTINGS_FPS", 144);
         SaveHandler.SetValue("SETTINGS_WINDOW_SIZE", "1920x1080");
@@ -29,6 +29,11 @@ public class BootTests : ServerTest
             Assert.Empty(Server.ApiBatches);        // the intro is still on
             Assert.True(EngineHost.RunUntil(() => PlayerMng.Instance.Player != null, 3000));
             Assert.NotNull(game.ClientParameters);
+            EngineHost.Step();
+            string home = UnityEngine.UIElements.UIDump.DumpOpenDocuments();
+            Assert.Contains(".home-bg", home);
+            Assert.Contains("\"Rookie\"", home);
+            Assert.Contains(".dock", home);
             Assert.True(game.ClientParameters.TimestampNextDailyRefresh > AcuteUtils.Timestamp);
 
             Debug.LogError("something broke");

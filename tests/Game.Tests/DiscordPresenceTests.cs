@@ -47,4 +47,22 @@ public class DiscordPresenceTests : ServerTest
             DiscordMng.DropInvite();
         }
     }
+
+    [Fact]
+    public void PresenceNamesTheOpenScreen()
+    {
+        var chat = new DiscordClient.ChatClient();
+        Services.Register<IDiscordSocial>(chat);
+        EngineHost.RunBootMethods(typeof(DiscordPresenceService).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
+        Login();
+        Assert.True(EngineHost.RunUntil(() => chat.Presence != null, 1000));
+        Assert.Equal("In Clint City", chat.Presence.Details);
+
+        View.Open<MissionsView>();
+        EngineHost.Step();
+        Assert.Equal("Doing missions", chat.Presence.Details);
+
+        HomeScene.Instance.OnHome();
+        Assert.True(EngineHost.RunUntil(() => chat.Presence.Details == "In Clint City", 200));
+    }
 }

@@ -82,7 +82,7 @@ public class KeyboardTests : EngineTest
     }
 
     [Fact]
-    public void EscapeFallsBackToTheDesktopLayerThenTheTopScrimThenHome()
+    public void EscapeFallsBackToTheDesktopLayerThenTheTopScrimThenHomeOrInAFightTheSettings()
     {
         GenericPopupView.Instance.Show("Title", "Text");
         keyboard.TriggerEscape();
@@ -102,5 +102,17 @@ public class KeyboardTests : EngineTest
         HomeView.Instance.gameObject.SetActive(false);   // a screen is open over the home
         keyboard.TriggerEscape();
         Assert.True(HomeView.Instance.isActiveAndEnabled);
+
+        Spawn<SettingsMng>();
+        BattleMng.Presentation.SceneOpen = true;          // in a fight there is no home to go back to
+        try
+        {
+            keyboard.TriggerEscape();
+            Assert.True(SettingsView.Instance.IsOpen);
+        }
+        finally
+        {
+            BattleMng.Presentation.SceneOpen = false;
+        }
     }
 }
