@@ -2,8 +2,8 @@
  * Holds the login and talks to the server about it. Connect loads the general config, then loads
  * the player with the stored tokens, or first runs the browser login: a PKCE challenge goes to the
  * web login page, whose redirect reaches LoopbackLogin, and the code is exchanged for tokens by an
- * auth. call. The tokens are kept through SaveHandler; RefreshTokens renews them and Logout drops
- * them.
+ * auth. call. The tokens are kept through SaveHandler; RefreshTokens renews them, with one refresh
+ * in flight answering every caller, and Logout drops them.
  */
 using System;
 using System.Collections.Generic;
@@ -66,16 +66,32 @@ public class ServerMng : MonoBehaviour
         }, error => Debug.LogError("[ServerMng] login failed: " + error)));
     }
 
+    // The callers waiting on the one refresh in flight.
+    bool refreshing;
+    Action refreshSucceeded, refreshFailed;
+
     public void RefreshTokens(Action onSuccess, Action onFailure)
     {
         if (!HasRefreshToken) { onFailure?.Invoke(); return; }
+        refreshSucceeded += onSuccess;
+        refreshFailed += onFailure;
+        if (refreshing) return;
+        refreshing = true;
         var parameters = new Dictionary<string, object> { { "refresh_token", SaveHandler.GetValue<string>(REFRESH_TOKEN_KEY) } };
         API.DoPriorityApiCall(new APICall("auth.refresh", parameters, (data, errors) =>
         {
-            if (errors != null && errors.HasErrors()) { onFailure?.Invoke(); return; }
+            if (errors != null && errors.HasErrors()) { EndRefresh(false); return; }
             StoreTokens(data);
-            onSuccess?.Invoke();
-        }, _ => onFailure?.Invoke()));
+            EndRefresh(true);
+        }, _ => EndRefresh(false)));
+    }
+
+    void EndRefresh(bool ok)
+    {
+        Action done = ok ? refreshSucceeded : refreshFailed;
+        refreshing = false;
+        refreshSucceeded = refreshFailed = null;
+        done?.Invoke();
     }
 
     public void Logout()

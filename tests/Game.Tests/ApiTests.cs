@@ -80,6 +80,21 @@ public class ApiTests : ServerTest
     }
 
     [Fact]
+    public void CallsOnAStaleTokenShareOneRefresh()
+    {
+        Login();
+        Server.ExpireAccessTokens();
+        Server.CallDelayMs["auth.refresh"] = 300;    // every 401 is in before the refresh answers
+        var log = new List<string>();
+        for (int i = 0; i < 3; i++) API.DoSingleApiCall(Call("player.get", log));
+        Assert.True(EngineHost.RunUntil(() => log.Count == 3));
+
+        Assert.All(log, l => Assert.Equal("player.get", l));
+        Assert.Single(Server.ApiBatches, b => b[0] == "auth.refresh");
+        Assert.NotNull(PlayerMng.Instance.Player);
+    }
+
+    [Fact]
     public void AFailedRefreshLogsOut()
     {
         Login();
