@@ -17,6 +17,7 @@ public class FuryKOTests : EngineTest
     readonly Dictionary<string, float> at = new Dictionary<string, float>();
     float t0;
     VisualElement layer, avatar;
+    Vector2 logoAtHit;
 
     float Ms => (Time.realtimeSinceStartup - t0) * 1000f;
 
@@ -51,7 +52,12 @@ public class FuryKOTests : EngineTest
             CardScale = k => { if (!calls.Contains("scale")) calls.Add("scale"); },
             Shake = (d, i, ms) => calls.Add("shake " + i + " " + ms),
             AvatarShattered = a => calls.Add("shattered"),
-            OnHit = () => { calls.Add("hit"); at["hit"] = Ms; },
+            OnHit = () =>
+            {
+                calls.Add("hit");
+                at["hit"] = Ms;
+                if (layer.childCount > 0) logoAtHit = new Vector2(layer[0][4].style.left.value.value, layer[0][4].style.top.value.value);
+            },
             OnDone = () => { calls.Add("done"); at["done"] = Ms; },
         };
     }
@@ -80,6 +86,8 @@ public class FuryKOTests : EngineTest
             { "card_hit_*", 770 }, { "rift_vortex_opponent", 1000 }, { "rift_card_pick", 1360 }, { "done", 1660 },
         };
         foreach (var b in starts) Assert.InRange(at[b.Key], b.Value - 0.01f, b.Value + 20.01f);
+        // The logo flew from its card to the avatar: at the impact it is on the avatar, by its centre.
+        Assert.InRange(Vector2.Distance(logoAtHit, avatar.worldBound.center), 0f, 100f);
         Assert.Equal(0f, avatar.style.opacity.value);
         Assert.Equal(0, layer.childCount);
     }

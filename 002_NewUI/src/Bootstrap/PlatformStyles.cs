@@ -13,7 +13,8 @@ namespace UR.Bootstrap
         {
             string name = NewUI.UiPlatforms.Current().ToString().ToLowerInvariant();
             root.AddToClassList("platform-" + name);
-            root.styleSheets.Add(Resources.Load<StyleSheet>("UITK/Platform-" + name));
+            StyleSheet sheet = Resources.Load<StyleSheet>("UITK/Platform-" + name);
+            if (sheet != null) root.styleSheets.Add(sheet);
         }
     }
 }

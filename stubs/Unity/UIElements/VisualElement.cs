@@ -10,7 +10,8 @@ namespace UnityEngine.UIElements
 {
     public class VisualElement : Focusable, IVisualElementScheduler
     {
-        static readonly Rect NaNRect = new Rect(float.NaN, float.NaN, float.NaN, float.NaN);
+        // Before its first layout an element sits at (0, 0) and its size is not known yet.
+        static readonly Rect NotLaidOut = new Rect(0f, 0f, float.NaN, float.NaN);
 
         readonly List<VisualElement> children = new List<VisualElement>();
         readonly List<string> classes = new List<string>();
@@ -160,7 +161,7 @@ namespace UnityEngine.UIElements
 
         // ---- layout ------------------------------------------------------------------------------
 
-        internal Rect layoutRect = NaNRect;
+        internal Rect layoutRect = NotLaidOut;
         public Rect layout => layoutRect;
         public Rect contentRect => new Rect(0f, 0f, layoutRect.width, layoutRect.height);
 
@@ -203,7 +204,11 @@ namespace UnityEngine.UIElements
 
         public int count => owner.sheets?.Count ?? 0;
         public StyleSheet this[int index] => List[index];
-        public void Add(StyleSheet styleSheet) { if (styleSheet != null && !List.Contains(styleSheet)) List.Add(styleSheet); }
+        public void Add(StyleSheet styleSheet)
+        {
+            if (styleSheet == null) throw new ArgumentNullException(nameof(styleSheet));
+            if (!List.Contains(styleSheet)) List.Add(styleSheet);
+        }
         public bool Contains(StyleSheet styleSheet) => owner.sheets != null && owner.sheets.Contains(styleSheet);
         public bool Remove(StyleSheet styleSheet) => owner.sheets != null && owner.sheets.Remove(styleSheet);
         public void Clear() => owner.sheets?.Clear();
