@@ -17,7 +17,7 @@ public class AbilityTests : EngineTest
         var raw = new Dictionary<string, object>
         {
             { "id", 42L }, { "UNLOCKLEVEL", 3L },
-            { "description", Texts("+2 Power [clan:junkz] [star2]", "+2 Puissance") },
+            { "description", Texts("+2 Power [clan:rustbolts] [star2]", "+2 Puissance") },
             { "longDescription", new Dictionary<string, object> { { "en", "Long" } } },
             { "abilityData", new Dictionary<string, object> { { "attributeAction", "increase" }, { "quantity", 2L } } },
         };
@@ -26,7 +26,7 @@ public class AbilityTests : EngineTest
         Assert.Equal(42, ability.ID);
         Assert.Equal(3, ability.UnlockLevel);
         Assert.NotNull(ability.AbilityData);
-        Assert.Equal("+2 Power <sprite name=\"junkz\"> <sprite name=\"star2\">", ability.Description);
+        Assert.Equal("+2 Power <sprite name=\"rustbolts\"> <sprite name=\"star2\">", ability.Description);
 
         TranslationMng.Instance.SetLocale("fr");
         try

@@ -58,9 +58,9 @@ public class ClassicApiTests : EngineTest
         var more = new Dictionary<string, string> { { "a", "1" }, { "b", "2" } };
         Assert.Equal(expected, oauth.GenerateRequestSignature(url, "post", more));
 
-        string urban = Hmac("secret&toksecret", "GET&" + Uri.EscapeDataString(url) + "&"
+        string signedGet = Hmac("secret&toksecret", "GET&" + Uri.EscapeDataString(url) + "&"
             + Uri.EscapeDataString(signed + "&request=" + Uri.EscapeDataString("{\"x\":1}")));
-        Assert.Equal(urban, oauth.GenerateUrbanSignature(url, "get", "{\"x\":1}"));
+        Assert.Equal(signedGet, oauth.GenerateUrbanSignature(url, "get", "{\"x\":1}"));
     }
 
     [Fact]

@@ -70,7 +70,6 @@ public class FuryKOTests : EngineTest
         Assert.Equal(1, layer.childCount);
         Assert.True(layer[0].childCount >= 7);   // back, fire, shards, flash, logo, front, tag
         Assert.True(EngineHost.RunUntil(() => !ko.Running, 200));
-        Console.WriteLine(string.Join(" | ", calls));
 
         // Ignite, detach, throw, impact (and the shatter after the hit stop), return, snap: each on the
         // first frame (20 ms) at or past its start in the settings.
@@ -192,7 +191,6 @@ public class FuryKOTests : EngineTest
             FuryKO.Preview();
             EngineHost.Run(10);
             string dump = UIDump.DumpOpenDocuments();
-            Console.WriteLine(dump);
             Assert.Contains("VisualElement #ultra-finisher-stage", dump);
             int frames = 10;
             while (UnityEngine.Object.FindObjectOfType<UltraFinisher>() != null && frames < 200) { EngineHost.Step(); frames++; }
@@ -207,8 +205,6 @@ public class FuryKOTests : EngineTest
             Assert.Same(hud, CombatHUDUITKView.Instance);
             FuryKO.Preview(null, true);
             EngineHost.Run(10);
-            dump = UIDump.DumpOpenDocuments();
-            Console.WriteLine(dump);
             Assert.Null(UnityEngine.Object.FindObjectOfType<UltraFinisher>());
             var fxLayer = hudObject.GetComponent<UIDocument>().rootVisualElement.Q("fx-layer");
             Assert.Equal(1, fxLayer.childCount);

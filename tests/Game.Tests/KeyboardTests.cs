@@ -48,7 +48,7 @@ public class KeyboardTests : EngineTest
     {
         Action("low", 1, KeyCode.Return);
         Action("high", 5, KeyCode.Return);
-        KeyboardActionClass later = Action("high-later", 5, KeyCode.Return);
+        Action("high-later", 5, KeyCode.Return);
         Press(KeyCode.Return);
         Assert.Equal(new[] { "high" }, fired);
 
@@ -56,12 +56,14 @@ public class KeyboardTests : EngineTest
         Assert.True(keyboard.IsTypingInAnyField());
         Press(KeyCode.Return);
         Assert.Single(fired);
-        Action("submit", 9, KeyCode.Return, true);
+        KeyboardActionClass submit = Action("submit", 9, KeyCode.Return, true);
         Press(KeyCode.Return);
         Assert.Equal("submit", fired[1]);
 
-        keyboard.UnregisterAction(later);
-        Assert.Equal(99, keyboard.GetHighestEscapePriority());
+        keyboard.UnregisterAction(submit);
+        field.Blur();
+        Press(KeyCode.Return);
+        Assert.Equal(new[] { "high", "submit", "high" }, fired);
     }
 
     [Fact]

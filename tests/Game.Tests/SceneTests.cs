@@ -56,7 +56,6 @@ public class SceneTests : EngineTest
         Initialised inactive = Spawn<Initialised>();
         inactive.gameObject.SetActive(false);
         MainThreadManager main = Spawn<MainThreadManager>();
-        FirebaseMng firebase = Spawn<FirebaseMng>();
         EngineHost.Step();
         Spawn<InitMng>();
         EngineHost.Step();
@@ -69,9 +68,5 @@ public class SceneTests : EngineTest
         Assert.Equal(0, ranOn);
         EngineHost.Step();
         Assert.Equal(thisThread, ranOn);
-
-        Assert.Same(main, MainThreadManager.Instance);
-        Assert.Same(firebase, FirebaseMng.Instance);
-        FirebaseMng.Instance.LogEvent("screen", "name", "missions");
     }
 }

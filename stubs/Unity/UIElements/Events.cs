@@ -24,7 +24,6 @@ namespace UnityEngine.UIElements
         public bool bubbles { get; protected set; }
         public bool tricklesDown { get; protected set; }
         public bool isPropagationStopped { get; private set; }
-        public bool isImmediatePropagationStopped { get; private set; }
 
         protected EventBase() { Init(); }
 
@@ -33,11 +32,10 @@ namespace UnityEngine.UIElements
             target = currentTarget = null;
             propagationPhase = PropagationPhase.None;
             bubbles = tricklesDown = true;
-            isPropagationStopped = isImmediatePropagationStopped = false;
+            isPropagationStopped = false;
         }
 
         public void StopPropagation() { isPropagationStopped = true; }
-        public void StopImmediatePropagation() { isPropagationStopped = isImmediatePropagationStopped = true; }
         public virtual void Dispose() { }
     }
 
@@ -212,13 +210,6 @@ namespace UnityEngine.UIElements
             handler.RegisterCallback(callback);
             return true;
         }
-
-        public static bool UnregisterValueChangedCallback<T>(this INotifyValueChanged<T> control, EventCallback<ChangeEvent<T>> callback)
-        {
-            if (!(control is CallbackEventHandler handler)) return false;
-            handler.UnregisterCallback(callback);
-            return true;
-        }
     }
 
     public abstract class CallbackEventHandler : IEventHandler
@@ -282,7 +273,6 @@ namespace UnityEngine.UIElements
             e.propagationPhase = phase;
             foreach (Entry en in callbacks.ToArray())
             {
-                if (e.isImmediatePropagationStopped) break;
                 if (en.type != e.GetType()) continue;
                 if (phase == PropagationPhase.TrickleDown && en.phase != TrickleDown.TrickleDown) continue;
                 if (phase == PropagationPhase.BubbleUp && en.phase != TrickleDown.NoTrickleDown) continue;

@@ -82,11 +82,6 @@ namespace UnityEngine.UIElements
         {
             if (manipulator != null) manipulator.target = ele;
         }
-
-        public static void RemoveManipulator(this VisualElement ele, IManipulator manipulator)
-        {
-            if (manipulator != null && manipulator.target == ele) manipulator.target = null;
-        }
     }
 
     public interface IManipulator

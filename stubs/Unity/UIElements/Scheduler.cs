@@ -24,7 +24,6 @@ namespace UnityEngine.UIElements
         bool isActive { get; }
         void Resume();
         void Pause();
-        void ExecuteLater(long delayMs);
         IVisualElementScheduledItem StartingIn(long delayMs);
         IVisualElementScheduledItem Every(long intervalMs);
         IVisualElementScheduledItem Until(Func<bool> stopCondition);
@@ -50,7 +49,6 @@ namespace UnityEngine.UIElements
         public bool isActive { get; private set; }
         public void Resume() { isActive = true; Enlist(); }
         public void Pause() { isActive = false; }
-        public void ExecuteLater(long delayMs) { nextRun = NowMs + delayMs; isActive = true; Enlist(); }
 
         // A finished item leaves its element's list; resuming it puts it back.
         internal void Enlist()

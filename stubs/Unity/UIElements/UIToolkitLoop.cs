@@ -1,7 +1,8 @@
-/* Drives the open UI documents on EngineHost.Frame: runs the scheduled items of attached elements,
-   then a plain layout pass (x/y from style left/top, width/height from style or the parent's width
-   and 0, the root at the screen size; GeometryChangedEvent on change), then calls
-   generateVisualContent on elements marked dirty. EngineHost.Resetting clears the open documents. */
+/* Stand-in for the engine's UI Toolkit panel update (no layout engine, no renderer). It drives the
+   open UI documents on EngineHost.Frame: runs the scheduled items of attached elements, then a
+   plain layout pass (x/y from style left/top, width/height from style or the parent's width and 0,
+   the root at the screen size; GeometryChangedEvent on change), then calls generateVisualContent
+   on elements marked dirty. EngineHost.Resetting clears the open documents. */
 using System.Collections.Generic;
 using System.Linq;
 

@@ -150,7 +150,6 @@ namespace UnityEngine.UIElements
         public IEnumerable<string> GetClasses() => classes.ToArray();
 
         public void SetEnabled(bool value) { enabledSelfValue = value; }
-        public bool enabledSelf => enabledSelfValue;
         public bool enabledInHierarchy => enabledSelfValue && (hierarchyParent == null || hierarchyParent.enabledInHierarchy);
 
         public bool visible

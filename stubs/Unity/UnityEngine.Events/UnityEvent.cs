@@ -14,10 +14,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => m_listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => m_listeners.Remove(call);
-
-        public void RemoveAllListeners() => m_listeners.Clear();
-
         public void Invoke()
         {
             foreach (var l in m_listeners.ToArray()) l();

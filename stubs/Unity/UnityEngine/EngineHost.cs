@@ -73,14 +73,13 @@ namespace UnityEngine
         static Thread s_mainThread;
 
         internal static double s_time, s_unscaledTime;
-        internal static float s_deltaTime, s_unscaledDeltaTime;
+        internal static float s_deltaTime;
         internal static int s_frameCount;
         internal static bool InFrame { get; private set; }
         internal static bool OnMainThread => s_mainThread == null || Thread.CurrentThread == s_mainThread;
 
         internal static void RegisterGameObject(GameObject go) => s_gameObjects.Add(go);
         internal static void RegisterComponent(Component c) => s_components.Add(c);
-        internal static void UnregisterComponent(Component c) => s_components.Remove(c);
         internal static GameObject[] AllGameObjects() => s_gameObjects.ToArray();
         internal static void QueueDestroy(Object o) => s_destroyQueue.Add(o);
 
@@ -137,9 +136,8 @@ namespace UnityEngine
             try
             {
                 s_frameCount++;
-                s_unscaledDeltaTime = FrameStep;
                 s_deltaTime = FrameStep * Time.timeScale;
-                s_unscaledTime += s_unscaledDeltaTime;
+                s_unscaledTime += FrameStep;
                 s_time += s_deltaTime;
                 Input.BeginFrame();
                 s_context.Drain();
@@ -375,7 +373,7 @@ namespace UnityEngine
             s_coroutines.Clear();
             s_context.Clear();
             s_time = s_unscaledTime = 0;
-            s_deltaTime = s_unscaledDeltaTime = 0f;
+            s_deltaTime = 0f;
             s_frameCount = 0;
             QuitRequested = false;
             Time.timeScale = 1f;

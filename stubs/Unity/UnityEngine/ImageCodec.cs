@@ -1,4 +1,6 @@
-/* Decodes PNG/JPEG/GIF (first frame) bytes with SkiaSharp into Unity's pixel layout (bottom row first). */
+/* Stand-in for the engine's image decoding behind Resources.Load, DownloadHandlerTexture and the GIF
+   decoder: decodes PNG/JPEG/GIF (first frame) bytes with SkiaSharp into Unity's pixel layout (bottom
+   row first). */
 using System;
 using SkiaSharp;
 

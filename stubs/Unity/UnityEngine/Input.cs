@@ -29,7 +29,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
 
         public static bool anyKeyDown => s_down.Count > 0;
-        public static bool anyKey => s_down.Count > 0;
         public static Vector3 mousePosition { get; internal set; }
 
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);

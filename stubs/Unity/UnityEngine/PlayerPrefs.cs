@@ -52,16 +52,11 @@ namespace UnityEngine
         }
 
         public static void SetString(string key, string value) => Set(key, value ?? string.Empty);
-        public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, (double)value);
 
         public static string GetString(string key) => GetString(key, string.Empty);
         public static string GetString(string key, string defaultValue) =>
             TryGet(key, JsonValueKind.String, out var v) ? v.GetString() : defaultValue;
-
-        public static int GetInt(string key) => GetInt(key, 0);
-        public static int GetInt(string key, int defaultValue) =>
-            TryGet(key, JsonValueKind.Number, out var v) && v.TryGetInt32(out int i) ? i : defaultValue;
 
         public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) =>
@@ -75,11 +70,6 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             lock (s_lock) { if (Values.Remove(key)) Write(); }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (s_lock) { Values.Clear(); Write(); }
         }
 
         public static void Save()

@@ -51,22 +51,10 @@ namespace UnityEngine
             System.Array.Copy(colors, m_pixels, m_pixels.Length);
         }
 
-        public Color32[] GetPixels32()
-        {
-            CheckReadable();
-            return (Color32[])m_pixels.Clone();
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             CheckReadable();
             if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = color;
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            CheckReadable();
-            return m_pixels[Mathf.Clamp(y, 0, m_height - 1) * m_width + Mathf.Clamp(x, 0, m_width - 1)];
         }
 
         public void Apply() => Apply(true, false);

@@ -8,7 +8,6 @@ namespace UnityEngine
         public static float time => (float)EngineHost.s_time;
         public static float deltaTime => EngineHost.s_deltaTime;
         public static float unscaledTime => (float)EngineHost.s_unscaledTime;
-        public static float unscaledDeltaTime => EngineHost.s_unscaledDeltaTime;
         public static float realtimeSinceStartup => (float)EngineHost.s_unscaledTime;
         public static double realtimeSinceStartupAsDouble => EngineHost.s_unscaledTime;
         public static int frameCount => EngineHost.s_frameCount;

@@ -22,8 +22,6 @@ namespace UnityEngine
 
         public int childCount => m_children.Count;
 
-        public Transform GetChild(int index) => m_children[index];
-
         public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
