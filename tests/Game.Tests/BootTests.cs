@@ -1,6 +1,6 @@
 /*
- * The game's boot from GameMng.OnEnable: saved settings, the intro, the login onto the home page, the
- * bug-report log and the daily refresh.
+ * The game's boot from GameMng.OnEnable: saved settings, the intro, the login onto the home page,
+ * the bug-report log and the daily refresh.
  */
 using System.Collections.Generic;
 using System.Linq;
