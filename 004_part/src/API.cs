@@ -171,6 +171,7 @@ public class API
 			}
 
 			APIRequest nextRequest;
+			long queuedID = 0;
 			if (priorityQueue.Count > 0)
 			{
 				// It takes the next Priority request and deletes it from the list to avoid a double processing
@@ -179,19 +180,21 @@ public class API
 			}
 			else
 			{
-				nextRequest = apiRequestsQueue.First().Value;
-				apiRequestsQueue.Remove(apiRequestsQueue.First().Key);
+				queuedID = apiRequestsQueue.First().Key;
+				nextRequest = apiRequestsQueue[queuedID];
+				apiRequestsQueue.Remove(queuedID);
 			}
 
 			// Counted before the start because the coroutine's finally block lowers the counter
 			// when it ends.
 			activeRequests++;
 
-			// If the coroutine cannot be started, the slot is handed back and the loop stops
-			// instead of repeating the same failure.
+			// If the coroutine cannot be started, the slot is handed back, the request goes back to
+			// the head of its queue, and the loop stops instead of repeating the same failure.
 			if (!Coroutines.FreeStart(UrbanApiCalling(nextRequest)))
 			{
 				activeRequests--;
+				if (queuedID == 0) priorityQueue.Insert(0, nextRequest); else apiRequestsQueue[queuedID] = nextRequest;
 				break;
 			}
 		}
@@ -328,7 +331,8 @@ public class API
 						// Transient refresh stall: surface the failure - callers can retry.
 						foreach (APICall call in apiRequest.ApiCalls)
 						{
-							try { call.FailedCallback?.Invoke("refresh timeout#401"); } catch { }
+							try { call.FailedCallback?.Invoke("refresh timeout#401"); }
+							catch (Exception e) { UnityEngine.Debug.LogError("Failed to execute failed callback of " + call.ApiURLRaw + "\n" + e); }
 						}
 					}
 					else ServerMng.Instance.Logout();
@@ -340,15 +344,17 @@ public class API
 				{
 					// A 401 that reaches here (an auth batch, no refresh token, or a refresh
 					// already tried) shows no popup. Failed callbacks receive the error text, "#",
-					// then the status code, such as a text ending in "#503".
+					// then the status code, such as a text ending in "#503". An HTTP error status
+					// also goes to ErrorsHandler, as in the branch below.
 					if (www.responseCode != 401) ShowConnectionErrorPopup();
+					if (www.result == UnityWebRequest.Result.ProtocolError) ErrorsHandler.HandleHTTPError(www.responseCode);
 
 					foreach (APICall call in apiRequest.ApiCalls)
 					{
 						if (call.FailedCallback != null)
 						{
 							try { call.FailedCallback.Invoke(www.error + "#" + www.responseCode); }
-							catch (Exception) { }
+							catch (Exception e) { UnityEngine.Debug.LogError("Failed to execute failed callback of " + call.ApiURLRaw + "\n" + e); }
 						}
 					}
 
@@ -362,7 +368,7 @@ public class API
 						if (call.FailedCallback != null)
 						{
 							try { call.FailedCallback.Invoke(www.error + "#" + www.responseCode); }
-							catch (Exception) { }
+							catch (Exception e) { UnityEngine.Debug.LogError("Failed to execute failed callback of " + call.ApiURLRaw + "\n" + e); }
 						}
 					}
 

@@ -1,6 +1,7 @@
 /*
- * Signs requests for the older server using OAuth 1.0 with HMAC-SHA1. The constructor fixes a
- * nonce and timestamp once and seeds urlParamsDictionary with the base oauth entries. The token
+ * Signs requests for the older server using OAuth 1.0 with HMAC-SHA1. The constructor seeds
+ * urlParamsDictionary with the base oauth entries, and each signature renews their nonce and
+ * timestamp. The token
  * methods add or remove the token entries and persist tokens through SaveHandler. Both signature
  * methods join those entries with the request's own data into a base string, which
  * GenerateSignature hashes with a key made from the consumer secret and token secret.
@@ -19,8 +20,8 @@ public class ClassicOAuth {
 	string oauthTokenSecret;
 
 	/// <summary>
-	/// Set once in the constructor, so every signature from one instance shares the same nonce and
-	/// timestamp.
+	/// Renewed by each signature, so no two requests from one instance share a nonce, and
+	/// BuildOAuthParams renders those of the last signature.
 	/// </summary>
 	string oauthNonce;
 	string oauthTimeStamp;
@@ -46,6 +47,8 @@ public class ClassicOAuth {
 
 	public string GenerateRequestSignature(string url, string HTTP_Method, Dictionary<string, string> moreParams, bool doubleEncoding = false)
 	{
+		this.urlParamsDictionary["oauth_nonce"] = this.oauthNonce = GetNonce();
+		this.urlParamsDictionary["oauth_timestamp"] = this.oauthTimeStamp = GetTimestamp();
 	    string signatureBase = GenerateSignatureBase(url, HTTP_Method, moreParams);
 		string signiture = GenerateSignature(signatureBase);
 
@@ -54,6 +57,8 @@ public class ClassicOAuth {
 
 	public string GenerateUrbanSignature(string url, string HTTP_Method, string moreParams)
 	{
+		this.urlParamsDictionary["oauth_nonce"] = this.oauthNonce = GetNonce();
+		this.urlParamsDictionary["oauth_timestamp"] = this.oauthTimeStamp = GetTimestamp();
 	    string signatureBase = GenerateUrbanSignatureBase(url, HTTP_Method, moreParams);
 		string signiture = GenerateSignature(signatureBase);
 		
@@ -103,7 +108,6 @@ public class ClassicOAuth {
 		// oauth_version is removed and re-inserted after the token entries are added.
 		this.urlParamsDictionary.Remove ("oauth_version");
 		this.urlParamsDictionary ["oauth_token"] = t;
-		this.urlParamsDictionary ["oauth_token_secret"] = ts;
 		this.urlParamsDictionary ["oauth_version"] = ClassicOAuth.oauthVersion;
 	}
 
@@ -117,7 +121,6 @@ public class ClassicOAuth {
 
 		this.urlParamsDictionary.Remove ("oauth_version");
 		this.urlParamsDictionary ["oauth_token"] = t;
-		this.urlParamsDictionary ["oauth_token_secret"] = ts;
 		this.urlParamsDictionary ["oauth_version"] = ClassicOAuth.oauthVersion;
 	}
 

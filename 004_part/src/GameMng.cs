@@ -37,6 +37,11 @@ public class GameMng : MonoBehaviour
         Application.logMessageReceived += HandleLog;
     }
 
+    public void OnDisable()
+    {
+        Application.logMessageReceived -= HandleLog;
+    }
+
     //GAME METHODS
     private void StartGame()
     {

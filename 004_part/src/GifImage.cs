@@ -4,7 +4,8 @@
  * exists, Ready shows it, starts PlayGif and raises OnReady, while later frames are appended to
  * the same list that playback already reads. When decoding ends, the set goes to GifCache under
  * sourceUrl, so SetSourceUrl must be called before then. UseSharedFrames shows a cached set
- * without decoding, and each new load first drops the old lists and stops both coroutines.
+ * without decoding, and each new load first drops the old lists (destroying the textures of a set
+ * still decoding) and stops both coroutines.
  */
 using System;
 using System.Collections;
@@ -33,6 +34,11 @@ public class GifImage : MonoBehaviour
     private int currentFrame;
     private Coroutine loadGifCr;
     private Coroutine playGifCr;
+    /// <summary>
+    /// True while LoadGif builds a set that is not yet in GifCache, so ReleaseFrames destroys the
+    /// textures of those frames, which nothing else holds.
+    /// </summary>
+    private bool decoding;
 
     // URL the currently-shown GIF was loaded from; used as the GifCache key.
     private string sourceUrl;
@@ -65,6 +71,7 @@ public class GifImage : MonoBehaviour
         // playback still running from the previous GIF.
         ReleaseFrames();
         StopAll();
+        decoding = true;
         loadGifCr = StartCoroutine(LoadGif(bytes));
     }
 
@@ -183,6 +190,7 @@ public class GifImage : MonoBehaviour
             Ready();
         }
 
+        decoding = false;
         GifCache.Store(sourceUrl, frames, frameDelays);
         // Needed because the PlayGif started by Ready exits at once while only one frame existed;
         // the restart cycles through the frames added since.
@@ -271,6 +279,8 @@ public class GifImage : MonoBehaviour
 
     private void ReleaseFrames()
     {
+        if (decoding) foreach (Sprite frame in frames) Destroy(frame.texture);
+        decoding = false;
         frames = new List<Sprite>();
         frameDelays = new List<float>();
         currentFrame = 0;

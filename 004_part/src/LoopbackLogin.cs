@@ -25,6 +25,8 @@ public static class LoopbackLogin
 
     static TcpListener listener;
     static SynchronizationContext mainThread;
+    // Held so the timer is not collected before it fires.
+    static Timer lifetime;
 
     // Start listening. Returns the redirect URI, or null when nothing could be opened,
     // and the caller falls back to another redirect.
@@ -55,7 +57,7 @@ public static class LoopbackLogin
         new Thread(() => Serve(own, onCode)) { IsBackground = true, Name = "LoopbackLogin" }.Start();
 
         // Never let it outlive one abandoned attempt.
-        new Timer(_ => { if (listener == own) Stop(); }, null, LifetimeMs, Timeout.Infinite);
+        lifetime = new Timer(_ => { if (listener == own) Stop(); }, null, LifetimeMs, Timeout.Infinite);
 
         return "http://127.0.0.1:" + port + Path;
     }

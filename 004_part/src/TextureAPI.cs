@@ -17,10 +17,10 @@ using UnityEngine.Networking;
 public class TextureAPI
 {
 	/// <summary>
-	/// Keyed by full URL; when adding a texture pushes it past MAX_CACHE, the entry enumerated
-	/// first is removed.
+	/// Keyed by full URL in the order added; when adding a texture pushes it past MAX_CACHE, the
+	/// oldest entry is removed.
 	/// </summary>
-	private static Dictionary<string, Texture> textureCache = new Dictionary<string, Texture>();
+	private static OrderedDictionary<string, Texture> textureCache = new OrderedDictionary<string, Texture>();
 
 	private static List<TextureQueueItem> textureQueue = new List<TextureQueueItem>();
 	private static bool isProcessing = false;

@@ -126,6 +126,24 @@ public class ApiTests : ServerTest
     }
 
     [Fact]
+    public void AnHttpErrorStatusFailsEachCallAndReachesTheErrorsHandler()
+    {
+        var logged = new List<string>();
+        Application.LogCallback onLog = (line, stack, type) => logged.Add(line);
+        Application.logMessageReceived += onLog;
+        try
+        {
+            ServerConfig.Use(Server.BaseUrl + "gone/");    // the server answers 405 there
+            var log = new List<string>();
+            API.DoSingleApiCall(Call("player.get", log));
+            Assert.True(EngineHost.RunUntil(() => log.Count == 1));
+            Assert.EndsWith("#405", log[0]);
+            Assert.Contains("[API] HTTP error 405", logged);
+        }
+        finally { Application.logMessageReceived -= onLog; }
+    }
+
+    [Fact]
     public void WebQueriesAndTheLoginUrl()
     {
         Dictionary<string, object> status = null;

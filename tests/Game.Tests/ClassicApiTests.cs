@@ -48,19 +48,22 @@ public class ClassicApiTests : EngineTest
     {
         var oauth = new ClassicOAuth("key", "secret");
         oauth.AddAccessToken("tok", "toksecret");
+        string url = "https://classic.game.test/user/get.php";
+        var more = new Dictionary<string, string> { { "a", "1" }, { "b", "2" } };
+        string signature = oauth.GenerateRequestSignature(url, "post", more);
+        // The sent parameters carry the token but never its secret, and each signature its own nonce.
         Dictionary<string, string> p = Params(oauth);
         Assert.Equal(ServerConfig.CLASSIC_API_URL, p["oauth_realm"]);
+        Assert.DoesNotContain("oauth_token_secret", p.Keys);
+        string Signed(Dictionary<string, string> q) => "oauth_consumer_key=key&oauth_nonce=" + q["oauth_nonce"]
+            + "&oauth_signature_method=HMAC-SHA1&oauth_timestamp=" + q["oauth_timestamp"] + "&oauth_token=tok&oauth_version=1.0";
+        Assert.Equal(Hmac("secret&toksecret", "POST&" + Uri.EscapeDataString(url) + "&" + Uri.EscapeDataString(Signed(p) + "&a=1&b=2")), signature);
 
-        string url = "https://classic.game.test/user/get.php";
-        string signed = "oauth_consumer_key=key&oauth_nonce=" + p["oauth_nonce"] + "&oauth_signature_method=HMAC-SHA1&oauth_timestamp="
-            + p["oauth_timestamp"] + "&oauth_token=tok&oauth_token_secret=toksecret&oauth_version=1.0";
-        string expected = Hmac("secret&toksecret", "POST&" + Uri.EscapeDataString(url) + "&" + Uri.EscapeDataString(signed + "&a=1&b=2"));
-        var more = new Dictionary<string, string> { { "a", "1" }, { "b", "2" } };
-        Assert.Equal(expected, oauth.GenerateRequestSignature(url, "post", more));
-
-        string signedGet = Hmac("secret&toksecret", "GET&" + Uri.EscapeDataString(url) + "&"
-            + Uri.EscapeDataString(signed + "&request=" + Uri.EscapeDataString("{\"x\":1}")));
-        Assert.Equal(signedGet, oauth.GenerateUrbanSignature(url, "get", "{\"x\":1}"));
+        signature = oauth.GenerateUrbanSignature(url, "get", "{\"x\":1}");
+        Dictionary<string, string> next = Params(oauth);
+        Assert.NotEqual(p["oauth_nonce"], next["oauth_nonce"]);
+        Assert.Equal(Hmac("secret&toksecret", "GET&" + Uri.EscapeDataString(url) + "&"
+            + Uri.EscapeDataString(Signed(next) + "&request=" + Uri.EscapeDataString("{\"x\":1}"))), signature);
     }
 
     [Fact]

@@ -40,5 +40,16 @@ public class GifImageTests : EngineTest
         var other = new GameObject("copy", typeof(Image)).AddComponent<GifImage>();
         other.UseSharedFrames(frames, delays);
         Assert.Same(frames[0], other.CurrentSprite);
+
+        // A new decode, or destroying the widget, while a set is still decoding frees that set's
+        // textures; the cached set stays.
+        gif.DecodeGif(bytes);              // all frames read, not yet cached until the next frame
+        Sprite partial = gif.CurrentSprite;
+        gif.DecodeGif(bytes);
+        Assert.True(partial.texture == null);
+        Assert.True(frames[0].texture != null);
+        partial = gif.CurrentSprite;
+        Object.Destroy(go);
+        Assert.True(partial.texture == null);
     }
 }

@@ -45,6 +45,26 @@ public class TextureApiTests : ServerTest
     }
 
     [Fact]
+    public void AFullMemoryCacheDropsTheOldestTextureAndKeepsTheNewest()
+    {
+        TextureAPI.ClearCache();
+        GameObject caller = new GameObject("caller");
+        Texture last = null;
+        for (int i = 0; i <= 101; i++)
+        {
+            Texture loaded = null;
+            TextureAPI.LoadTexture(caller, Server.BaseUrl + "files/avatar.png?i=" + i, t => loaded = t);
+            Assert.True(EngineHost.RunUntil(() => loaded != null));
+            last = loaded;
+        }
+        Texture newest = null, oldest = null;
+        TextureAPI.LoadTexture(caller, Server.BaseUrl + "files/avatar.png?i=101", t => newest = t);
+        TextureAPI.LoadTexture(caller, Server.BaseUrl + "files/avatar.png?i=0", t => oldest = t);
+        Assert.Same(last, newest);   // memory hits answer at once
+        Assert.Null(oldest);
+    }
+
+    [Fact]
     public void CharacterPicturesComeFromTheBundleWhenTheCardIsOlder()
     {
         string bundle = Path.Combine(Application.persistentDataPath, "AssetBundles", "Windows", "2015");
