@@ -1710,10 +1710,9 @@ public class MissionsView : View
         siteGauge = UITK.Bar(0);
         siteGauge.AddToClassList("msn-gauge");
         siteClimb.Add(siteGauge);
-        // The claim button only redraws the track. Claiming itself goes through the tiers or the
-        // Claim all action.
+        // The claim button claims every claimable level, as the tiers' Claim all action does.
         siteClaim = UITK.Btn("btn primary msn-claim komik", T._("Get my rewards"),
-            DisplaySeasonTrack);
+            ClaimAllLevels);
         CtaSweep.Register(siteClaim);
         // Stays hidden until SiteSeasonInfos sees unclaimed rewards.
         siteClaim.style.display = DisplayStyle.None;
