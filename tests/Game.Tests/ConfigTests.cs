@@ -1,5 +1,5 @@
 /*
- * The static configuration lookups of part 004.
+ * The static configuration lookups.
  */
 using System;
 using System.Reflection;
