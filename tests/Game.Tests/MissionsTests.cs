@@ -1,5 +1,5 @@
 /*
- * The missions screen as the program opens it, logged in against the server stand-in: each job is
+ * The missions screen as the program opens it, logged in against the server stand-in: each feature is
  * driven through MissionsView and its presenter, and checked in the text dump of the open documents.
  */
 using System;

@@ -1,7 +1,7 @@
 /*
  * The mission toast and the two sheets of ProgressedMissionsUITKView, logged in against the server
  * stand-in: missions progressed on the server reach the toast through MissionsProgressMng, and each
- * job is checked in the text dump of the open documents.
+ * of them is checked in the text dump of the open documents.
  */
 using System;
 using System.Linq;
