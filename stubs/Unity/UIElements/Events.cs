@@ -87,7 +87,7 @@ namespace UnityEngine.UIElements
         {
             get
             {
-                Rect wb = currentTarget is VisualElement ve ? ve.worldBound : new Rect(0f, 0f, 0f, 0f);
+                Rect wb = currentTarget is VisualElement ve ? ve.worldBound : Rect.zero;
                 return float.IsNaN(wb.x) ? position : new Vector3(position.x - wb.x, position.y - wb.y, position.z);
             }
         }
