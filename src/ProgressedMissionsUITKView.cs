@@ -609,12 +609,12 @@ public class ProgressedMissionsUITKView : MonoBehaviour, IProgressedMissionsUITK
                         p.lineCap = LineCap.Round; // CSS dash goes round, not square
                         // The radius is one unit inside half the smaller side, so the 2-wide
                         // stroke stays within the content. A 40 by 44 rect gives 19.
-                        float rr = Mathf.Min(r.width, r.height) / 2 - 1;
+                        float radius = Mathf.Min(r.width, r.height) / 2 - 1;
                         for (int k = 0; k < 16; k++)
                         {
                             float a0 = k * 22.5f;
                             p.BeginPath();
-                            p.Arc(r.center, rr, a0, a0 + 12); // each dash spans 12 of its 22.5 degrees
+                            p.Arc(r.center, radius, a0, a0 + 12); // each dash spans 12 of its 22.5 degrees
                             p.Stroke();
                         }
                     };
