@@ -155,13 +155,12 @@ public class FormatInfosUITKView : MonoBehaviour, IFormatInfosUITKViewCompositio
                 var ok = !c.Error;
                 var row = UITK.E(ok ? "rift-obj done" : "rift-obj");
                 row.Add(UITK.L("rift-obj-ic", ok ? "\uF058" : "\uF00D"));   // check-circle / times
-                // This local shadows the body field; the row container built here goes into the
-                // row, and this.body below is the sheet's list.
-                var body = UITK.E();
-                body.style.flexGrow = 1;
-                body.Add(UITK.RichText("dp", c.Description));
-                row.Add(body);
-                this.body.Add(row);
+                // The text column built here goes into the row, and body below is the sheet's list.
+                var textCol = UITK.E();
+                textCol.style.flexGrow = 1;
+                textCol.Add(UITK.RichText("dp", c.Description));
+                row.Add(textCol);
+                body.Add(row);
             }
         }
 
