@@ -80,7 +80,7 @@ namespace NewUI
             // delay.
             for (int i = 0; i < t.Length; i++)
             {
-                string j = t[i].Code;
+                string code = t[i].Code;
                 bool mine = t[i].Mine;
                 // Mine takes precedence over Below, so the player's own tier gets mine and not
                 // done; tiers that are neither get no extra class.
@@ -96,7 +96,7 @@ namespace NewUI
                     av.style.unityBackgroundScaleMode = ScaleMode.ScaleAndCrop;
                     UITK.LoadRemote(p.PictureURL, av);
                     // When the overlay is null, the avatar is shown without a frame.
-                    var ring = UITK.AvatarFrameOverlay(j);
+                    var ring = UITK.AvatarFrameOverlay(code);
                     if (ring != null) av.Add(ring);
                     ic.Add(av);
                 }
@@ -107,7 +107,7 @@ namespace NewUI
                 tile.Add(ic);
                 var body = UITK.E("gm-b");
                 var nr = UITK.E("gm-nr");
-                nr.Add(UITK.L("gm-n komik", j.ToUpperInvariant()));
+                nr.Add(UITK.L("gm-n komik", code.ToUpperInvariant()));
                 if (mine) nr.Add(UITK.L("gm-mine komik", T._("Your grade").ToUpperInvariant()));
                 else if (t[i].Below) nr.Add(UITK.L("fas gm-ok", "\uF00C"));
                 body.Add(nr);
