@@ -115,9 +115,8 @@ namespace NewUI
                 tile.Add(body);
                 // "Pre" is removed 40 ms after mount, 25 ms apart per tile, so the tiles roll in.
                 tile.AddToClassList("pre");
-                var row = tile;
                 // Example: the fourth tile (i = 3) loses pre at 40 + 75 = 115 ms.
-                row.schedule.Execute(() => row.RemoveFromClassList("pre")).StartingIn(40 + 25 * i);
+                tile.schedule.Execute(() => tile.RemoveFromClassList("pre")).StartingIn(40 + 25 * i);
                 grid.Add(tile);
             }
             box.Add(grid);
