@@ -414,7 +414,7 @@ namespace UR.Game.Screens.MissionsScreen
 		{
 			var s = new System.Text.StringBuilder();
 			s.Append("loaded=").Append(Missions != null).Append(";cat=").Append(CurCat).Append(";scope=").Append(Scope);
-			s.Append(";sub=").Append(lastSubInScope[0]).Append(',').Append(lastSubInScope[1]);
+			s.Append(";sub=").Append(lastSubInScope[SCOPE_CLASSIC]).Append(',').Append(lastSubInScope[SCOPE_SEASONAL]);
 			s.Append(";search=").Append(SearchQuery).Append(";status=").Append(StatusFilter).Append(";sort=").Append(SortMode);
 			s.Append(";season=").Append(Season != null);
 			return s.ToString();
