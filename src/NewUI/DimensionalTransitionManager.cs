@@ -1,5 +1,5 @@
 /*
- * The dimensional transitions' manager. This part holds its device check: heavy effects (shader
+ * The dimensional transitions' manager and its device check: heavy effects (shader
  * filters, full-screen transitions) run on a native player with at least 2 GB of memory, not in
  * the web player.
  */
