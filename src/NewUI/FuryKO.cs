@@ -471,11 +471,11 @@ namespace NewUI
             // Room for the flame around the logo at full speed stretch, plus a fixed 12. For
             // example, sBig 128, FlameLength 1 and SpeedStretch 0.5 give 128 × 2.4 + 12 = 319.2.
             float pad = sBig * (0.9f + s.FlameLength * (1f + s.SpeedStretch)) + 12f;
-            float il = Mathf.Max(avatarRect.width, avatarRect.height);
+            float avatarSpan = Mathf.Max(avatarRect.width, avatarRect.height);
             // Also grows the quad to cover the blast star around the target, out to (BlastRadius +
             // 0.7) times the avatar's larger side.
-            lo = Vector2.Min(lo - Vector2.one * pad, target - Vector2.one * il * (s.BlastRadius + 0.7f));
-            hi = Vector2.Max(hi + Vector2.one * pad, target + Vector2.one * il * (s.BlastRadius + 0.7f));
+            lo = Vector2.Min(lo - Vector2.one * pad, target - Vector2.one * avatarSpan * (s.BlastRadius + 0.7f));
+            hi = Vector2.Max(hi + Vector2.one * pad, target + Vector2.one * avatarSpan * (s.BlastRadius + 0.7f));
             fireRect = Clip(Rect.MinMaxRect(lo.x, lo.y, hi.x, hi.y));
             Place(fireEl, fireRect);
 
@@ -484,7 +484,7 @@ namespace NewUI
             // Half-size of the shard quad: part of the avatar, plus the fastest shard's flight
             // over the burn time (1.3 × FragmentSpeed, matching the frame pieces' speed factor),
             // plus 30.
-            float sp = il * 0.6f + s.FragmentSpeed * 1.3f * bs + 30f;
+            float sp = avatarSpan * 0.6f + s.FragmentSpeed * 1.3f * bs + 30f;
             // Only the bottom edge grows for gravity, by the fall distance ½·g·t² over the burn
             // time. For example, gravity 800 and 1 s add 400.
             shardsRect = Clip(Rect.MinMaxRect(target.x - sp, target.y - sp, target.x + sp, target.y + sp + 0.5f * Mathf.Max(0f, s.FragmentGravity) * bs * bs));
@@ -501,7 +501,7 @@ namespace NewUI
             fire.Scale = Mathf.Max(4f, sBig * s.NoiseScale);
             fire.Edge = s.BurnEdge;
             fire.Char = s.Char;
-            fire.BurnScale = Mathf.Max(4f, il * 0.16f);
+            fire.BurnScale = Mathf.Max(4f, avatarSpan * 0.16f);
             fire.Burn = 0f;
             // Low quality never tries the shaders. Otherwise the Apply calls decide, and a false
             // return sends the drawing down the painted-color paths.
@@ -879,10 +879,10 @@ namespace NewUI
             Sfx(s.SfxImpact);
             Sfx(s.SfxFuryImpact);
             Sfx(s.SfxCall);
-            float il = Mathf.Max(avatarRect.width, avatarRect.height);
+            float avatarSpan = Mathf.Max(avatarRect.width, avatarRect.height);
             // With ReduceFlashes the flash is 60% the size, 160 ms instead of 220, and more
             // orange.
-            Flash(target, il * s.FlashSize * (r.ReduceFlashes ? 0.6f : 1f), r.ReduceFlashes ? 160 : 220, Color.Lerp(HotWhite, Orange, r.ReduceFlashes ? 0.6f : 0.2f));
+            Flash(target, avatarSpan * s.FlashSize * (r.ReduceFlashes ? 0.6f : 1f), r.ReduceFlashes ? 160 : 220, Color.Lerp(HotWhite, Orange, r.ReduceFlashes ? 0.6f : 0.2f));
             blastAt = ms;
             shockAt = ms;
             // Random irregularities: 16 for the blast star, where even indices are spikes, and 28
@@ -1170,10 +1170,10 @@ namespace NewUI
                 float k = (ms - blastAt) / Mathf.Max(1, s.BlastMs);
                 if (k < 1f)
                 {
-                    float il = Mathf.Max(avatarRect.width, avatarRect.height);
+                    float avatarSpan = Mathf.Max(avatarRect.width, avatarRect.height);
                     // The radius grows from 0.3 of the avatar's larger side with an ease-out cubic
                     // and is full at k = 0.625.
-                    float rad = il * 0.3f + il * s.BlastRadius * 0.6f * (1f - Mathf.Pow(1f - Mathf.Min(1f, k * 1.6f), 3f));
+                    float rad = avatarSpan * 0.3f + avatarSpan * s.BlastRadius * 0.6f * (1f - Mathf.Pow(1f - Mathf.Min(1f, k * 1.6f), 3f));
                     // Full alpha for the first 12%, then a curved fade to 0.
                     float a = k < 0.12f ? 1f : Mathf.Pow(1f - (k - 0.12f) / 0.88f, 1.4f);
                     Vector2 cf = target - org;
@@ -1340,8 +1340,8 @@ namespace NewUI
                 float k = (ms - shockAt) / 340f;
                 if (k < 1f)
                 {
-                    float il = Mathf.Max(avatarRect.width, avatarRect.height);
-                    float rad = il * 0.35f + il * s.BlastRadius * 1.15f * (1f - (1f - k) * (1f - k));
+                    float avatarSpan = Mathf.Max(avatarRect.width, avatarRect.height);
+                    float rad = avatarSpan * 0.35f + avatarSpan * s.BlastRadius * 1.15f * (1f - (1f - k) * (1f - k));
                     p.lineWidth = Mathf.Lerp(12f, 2f, k);
                     // A thick dark-red ring, then a thinner orange ring 3% inside it, both
                     // thinning and fading.
