@@ -623,10 +623,10 @@ namespace NewUI
                     BurstEmbers(home, ms, Scaled(10), 120f, 260f);
                 }
                 // Ease-out cubic. For example, k = 0.5 gives 0.875.
-                float q1 = 1f - Mathf.Pow(1f - k, 3f);
+                float e = 1f - Mathf.Pow(1f - k, 3f);
                 // Lifts by 0.24·sBig and pulls back against the throw by 0.14·sBig at full
                 // progress.
-                pos = home + new Vector2(0f, -sBig * 0.24f) * q1 - dir * sBig * 0.14f * q1;
+                pos = home + new Vector2(0f, -sBig * 0.24f) * e - dir * sBig * 0.14f * e;
                 // The throw starts from wherever the detach left the logo. If a frame skips the
                 // detach entirely, this stays at home, where Play set it.
                 detachEnd = pos;
@@ -634,14 +634,14 @@ namespace NewUI
                 // BackOut overshoots 1 before settling, so the logo swells slightly past full
                 // size.
                 scale = Mathf.LerpUnclamped(s0, 1f, BackOut(k, 1.6f));
-                relief = q1;
-                glow = Mathf.Lerp(0.35f, 1f, q1);
+                relief = e;
+                glow = Mathf.Lerp(0.35f, 1f, e);
                 logoFuel = 1f;
-                logoFuelScale = Mathf.Lerp(s0 * 0.92f, 1.05f, q1);
-                heat = 0.2f * q1;
+                logoFuelScale = Mathf.Lerp(s0 * 0.92f, 1.05f, e);
+                heat = 0.2f * e;
                 scaleFx = 1f - 0.04f * (1f - k);
                 // The flame wind turns from Vector2.down toward pointing away from the throw.
-                into = Vector2.Lerp(Vector2.down, -dir, q1);
+                into = Vector2.Lerp(Vector2.down, -dir, e);
             }
             else if (ms < ImpactAt)
             {
@@ -988,9 +988,9 @@ namespace NewUI
             }
 
             // The card's frame breaks into its own ring of pieces.
-            float brk = r.Avatar.resolvedStyle.borderTopWidth;
+            float borderWidth = r.Avatar.resolvedStyle.borderTopWidth;
             // A frame ring is built only when the border is visible and thicker than 0.5.
-            if (frameColor.a > 0.01f && brk > 0.5f)
+            if (frameColor.a > 0.01f && borderWidth > 0.5f)
             {
                 int m = q == FuryKOSettings.Quality.Low ? 4 : 8;
                 Vector2 center = rect.center;
@@ -1003,7 +1003,7 @@ namespace NewUI
                     // Five points along the outer edge, then five back along an edge inset by 1.4
                     // × the border width, close a band.
                     for (int j = 0; j <= 4; j++) pts.Add(FrameEdge(rect, center, Mathf.Lerp(a0, a1, j / 4f), round, 0f));
-                    for (int j = 4; j >= 0; j--) pts.Add(FrameEdge(rect, center, Mathf.Lerp(a0, a1, j / 4f), round, brk * 1.4f));
+                    for (int j = 4; j >= 0; j--) pts.Add(FrameEdge(rect, center, Mathf.Lerp(a0, a1, j / 4f), round, borderWidth * 1.4f));
                     // Frame pieces fly at 130% speed and are drawn untextured in the frame color.
                     AddShard(pts, rect, whole, c, 1.3f, true);
                 }
