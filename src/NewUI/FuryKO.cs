@@ -1069,8 +1069,7 @@ namespace NewUI
             {
                 // The burn shader works on the shards: no alpha fade, only the flash white fades.
                 float flashK = explodeAt < 0f ? 1f : Mathf.Clamp01(1f - (nowMs - explodeAt) / 120f);
-                Color32 c = Color.Lerp(Color.white, HotWhite, flashK);
-                tint = c;
+                tint = Color.Lerp(Color.white, HotWhite, flashK);
                 Color bc = Color.Lerp(frameColor, HotWhite, flashK); bc.a = 1f;
                 frameTint = bc;
             }
