@@ -1841,11 +1841,11 @@ public class MissionsView : View
         if (SeasonsUnlocked)
         {
             var season = SiteSection(T._("Season missions"), null);
-            season.Add(SiteTabs(1, new[] {
+            season.Add(SiteTabs(SCOPE_SEASONAL, new[] {
                 T._("Character of the day"), T._("Story of the week"),
                 T._("Season challenges") }));
             if (Presenter.ShowsStory) season.Add(SiteStory(Presenter.CurrentStory));
-            season.Add(SiteList(ScopeMissions(1)));
+            season.Add(SiteList(ScopeMissions(SCOPE_SEASONAL)));
             missionList.Add(season);
         }
 
@@ -1855,11 +1855,11 @@ public class MissionsView : View
         stat.Add(UITK.L("msn-stat-t", T._("missions completed")));
         // The done count sits beside the classic title as its aside.
         siteClassicSec = SiteSection(T._("Classic missions"), stat);
-        siteClassicSec.Add(SiteTabs(0, new[] {
+        siteClassicSec.Add(SiteTabs(SCOPE_CLASSIC, new[] {
             T._("Daily"), T._("Weekly"), T._("Permanent") }));
         siteClassicSec.Add(UITK.L("msn-intro",
             T._("They do not raise your season level.")));
-        siteClassicSec.Add(SiteList(ScopeMissions(0)));
+        siteClassicSec.Add(SiteList(ScopeMissions(SCOPE_CLASSIC)));
         missionList.Add(siteClassicSec);
     }
 
@@ -1881,12 +1881,12 @@ public class MissionsView : View
     private VisualElement SiteTabs(int scope, string[] labels)
     {
         var tabs = UITK.E("msn-tabs");
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < CATS_PER_SCOPE; i++)
         {
             int idx = i;
             // The count badge appears only when missions are left in category scope * 3 + i;
             // seasonal tab 2 reads category 5.
-            int left = Presenter.LeftIn(scope * 3 + i);
+            int left = Presenter.LeftIn(scope * CATS_PER_SCOPE + i);
             var tab = UITK.E(Presenter.LastSubInScope(scope) == i ? "msn-tab act" : "msn-tab");
             tab.Add(UITK.L("msn-tab-t", labels[i]));
             if (left > 0) tab.Add(UITK.L("msn-tab-n", left.ToString()));
