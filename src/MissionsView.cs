@@ -1403,7 +1403,7 @@ public class MissionsView : View
             if (level.Claimed)
             {
                 // An obtained tier shows what was already granted.
-                Services.GetSeasonLevelReward(level, (rewards, basic) =>
+                Services.GetSeasonLevelReward(level, (rewards, desc) =>
                 {
                     Services.ShowLightRewards(rewards);
                 });
