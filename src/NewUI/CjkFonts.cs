@@ -120,12 +120,10 @@ namespace NewUI
                 if (f != null) loaded.Add(f);
             }
 
-            var hosts = new List<FontAsset>();
             foreach (var path in Hosts)
             {
                 var host = Resources.Load<FontAsset>(path);
                 if (host == null) continue;
-                hosts.Add(host);
                 if (host.fallbackFontAssetTable == null) host.fallbackFontAssetTable = new List<FontAsset>();
                 // The Contains check keeps a fallback that a host already lists from being added
                 // twice.

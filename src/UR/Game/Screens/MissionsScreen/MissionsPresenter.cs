@@ -249,7 +249,7 @@ namespace UR.Game.Screens.MissionsScreen
 		public IEnumerable<PlayerMission> Sort(List<PlayerMission> list)
 		{
 			if (SortMode == 1)
-				return list.OrderByDescending(m => m.Mission.Quantity > 0 ? (float)m.Quantity / (float)m.Mission.Quantity : 0f);
+				return list.OrderByDescending(m => m.Mission.Quantity > 0 ? (float)m.Quantity / m.Mission.Quantity : 0f);
 			return list.OrderBy(m => m.Mission.DateEnd);
 		}
 
