@@ -181,9 +181,8 @@ public class KeyboardMng: MonoBehaviour
     // Highest-sortingOrder open UI Toolkit popup — what Esc / click-away should target.
     private UIDocument TopOpenPopupDoc()
     {
-        UIDocument[] docs = Docs();
         UIDocument best = null;
-        foreach (var d in docs)
+        foreach (var d in Docs())
         {
             if (d == null || !d.isActiveAndEnabled || d.rootVisualElement == null)
                 continue;
@@ -350,7 +349,7 @@ public class KeyboardMng: MonoBehaviour
         {
             if (doc == null || doc.rootVisualElement == null)
                 continue;
-            FocusController fc = doc.rootVisualElement.focusController as FocusController;
+            FocusController fc = doc.rootVisualElement.focusController;
             if (fc == null)
                 continue;
             VisualElement focused = fc.focusedElement as VisualElement;
