@@ -162,9 +162,9 @@ public class Translatable : MonoBehaviour
 		if (text == null)
 		{
 			// else charge world-space text
-			TextMeshPro debugText = GetComponent<TextMeshPro>();
-			if (debugText != null)
-				debugText.text = s.Replace("\\n", "<br>");
+			TextMeshPro worldText = GetComponent<TextMeshPro>();
+			if (worldText != null)
+				worldText.text = s.Replace("\\n", "<br>");
 		}
 		else
 		{
