@@ -37,7 +37,7 @@ public struct AdvancedNotification
         get { return valueDisplayed; }
     }
 
-    public AdvancedNotification(int typeID, string vD)
+    public AdvancedNotification(int typeID, string displayedValue)
     {
         // Ids 1 to 10 do not follow enum order. For example, id 7 gives IMMORTAL_WON, whose enum
         // value is 3, and id 1 gives NEW_BLOODS_AVAILABLE, whose value is 6.
@@ -81,6 +81,6 @@ public struct AdvancedNotification
 
         }
 
-        valueDisplayed = vD;
+        valueDisplayed = displayedValue;
     }
 }
