@@ -29,11 +29,11 @@ public class ClubConfig
 
     /// <summary>
     /// Real membership means GradeID above 1, so NOVICE (2) and higher qualify while PENDING (0)
-    /// and INVITED (1) do not; cM must not be null, because only the Club overload checks for null.
+    /// and INVITED (1) do not; member must not be null, because only the Club overload checks for null.
     /// </summary>
-    public static bool IsRealClubMember(ClubMember cM)
+    public static bool IsRealClubMember(ClubMember member)
     {
-        return cM.GradeID >1;
+        return member.GradeID >1;
     }
 
     public static bool IsRealClubMember(Club club)
