@@ -9,9 +9,7 @@ public class InitMng : MonoBehaviour
 {
     private void Awake()
     {
-        var objectsList = FindObjectsOfType<MonoBehaviour>(true).OfType<IInit>();
-
-        foreach (var obj in objectsList)
+        foreach (var obj in FindObjectsOfType<MonoBehaviour>(true).OfType<IInit>())
         {
             obj.Init();
         }
