@@ -23,7 +23,7 @@ public class Data
     // The key/value pairs of an object; empty for any other value.
     public IEnumerable<KeyValuePair<string, object>> Pairs
     {
-        get { return dict ?? (IEnumerable<KeyValuePair<string, object>>)new Dictionary<string, object>(); }
+        get { return dict ?? new Dictionary<string, object>(); }
     }
 
     public bool IsNull() { return raw == null; }

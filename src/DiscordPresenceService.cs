@@ -156,7 +156,7 @@ public sealed class DiscordPresenceService : MonoBehaviour
 	// During an invasion, Free Fight is shown as Breaking Point.
 	static string FightModeName(Battle battle)
 	{
-		int mode = (int) battle.BattleRuleID;
+		int mode = battle.BattleRuleID;
 		var bp = BreakingPointMng.Current;
 		if (mode == ModesConfig.FREE_FIGHT && bp != null && bp.State == "invasion")
 			return T._("Breaking Point");

@@ -368,7 +368,7 @@ public static class Telemetry
 			object name;
 			// Each event is checked for the app_first_open name only while the flag is pending;
 			// the call resolves to string's Equals override, so the match is by content.
-			if (firstOpenPending && buffer[i].TryGetValue("name", out name) && ((object) Screen.AppFirstOpen).Equals(name)) carriesFirstOpen = true;
+			if (firstOpenPending && buffer[i].TryGetValue("name", out name) && Screen.AppFirstOpen.Equals(name)) carriesFirstOpen = true;
 			batch.Add(buffer[i]);
 		}
 		// Events leave the buffer before the call is made; the callback below only settles the
