@@ -50,9 +50,7 @@ public class ClassicOAuth {
 		this.urlParamsDictionary["oauth_nonce"] = this.oauthNonce = GetNonce();
 		this.urlParamsDictionary["oauth_timestamp"] = this.oauthTimeStamp = GetTimestamp();
 	    string signatureBase = GenerateSignatureBase(url, HTTP_Method, moreParams);
-		string signiture = GenerateSignature(signatureBase);
-
-		return signiture;
+		return GenerateSignature(signatureBase);
 	}
 
 	public string GenerateUrbanSignature(string url, string HTTP_Method, string moreParams)
@@ -60,17 +58,13 @@ public class ClassicOAuth {
 		this.urlParamsDictionary["oauth_nonce"] = this.oauthNonce = GetNonce();
 		this.urlParamsDictionary["oauth_timestamp"] = this.oauthTimeStamp = GetTimestamp();
 	    string signatureBase = GenerateUrbanSignatureBase(url, HTTP_Method, moreParams);
-		string signiture = GenerateSignature(signatureBase);
-		
-		return signiture;
+		return GenerateSignature(signatureBase);
 	}
 
 	#region Private_Methods
 	private string GetNonce()
 	{
-		string nonce;
-		nonce = Guid.NewGuid().ToString("N");
-		return nonce;
+		return Guid.NewGuid().ToString("N");
 	}
 
 	private string GetTimestamp(){
@@ -193,9 +187,7 @@ public class ClassicOAuth {
 			}
 		}
 		
-		string signatureBase = HTTP_Method.ToUpperInvariant() + "&" + Uri.EscapeDataString(url) + "&" + Uri.EscapeDataString(oauthParams);
-		
-		return signatureBase;
+		return HTTP_Method.ToUpperInvariant() + "&" + Uri.EscapeDataString(url) + "&" + Uri.EscapeDataString(oauthParams);
 	}
 
 	/// <summary>
@@ -226,9 +218,7 @@ public class ClassicOAuth {
 		oauthParams += "&";
 		oauthParams2 = AcuteUtils.EscapeDataLongString(moreParams);
 
-		string signatureBase = HTTP_Method.ToUpperInvariant() + "&" + Uri.EscapeDataString(url) + "&" + AcuteUtils.EscapeDataLongString(oauthParams+"request="+oauthParams2);
-		
-		return signatureBase;
+		return HTTP_Method.ToUpperInvariant() + "&" + Uri.EscapeDataString(url) + "&" + AcuteUtils.EscapeDataLongString(oauthParams+"request="+oauthParams2);
 	}
 
 	/// <summary>

@@ -49,8 +49,7 @@ public static class DiscordMng
         }
         if (pendingSecret == null || joining || PlayerMng.Instance == null || !PlayerMng.Instance.IsConnected) return;
         joining = true;
-        string secret = pendingSecret;
-        DiscordApi.InviteJoin(secret, host =>
+        DiscordApi.InviteJoin(pendingSecret, host =>
         {
             joining = false;
             pendingSecret = null;
