@@ -198,7 +198,7 @@ public class ClassicOAuth {
 	private string GenerateUrbanSignatureBase(string url, string HTTP_Method, string moreParams)
 	{
 		string oauthParams = string.Empty;
-		string oauthParams2 = string.Empty;
+		string escapedRequest = string.Empty;
 		
 		int iParams = urlParamsDictionary.Keys.Count;
 		int iParam = 0;
@@ -216,9 +216,9 @@ public class ClassicOAuth {
 		}
 
 		oauthParams += "&";
-		oauthParams2 = AcuteUtils.EscapeDataLongString(moreParams);
+		escapedRequest = AcuteUtils.EscapeDataLongString(moreParams);
 
-		return HTTP_Method.ToUpperInvariant() + "&" + Uri.EscapeDataString(url) + "&" + AcuteUtils.EscapeDataLongString(oauthParams+"request="+oauthParams2);
+		return HTTP_Method.ToUpperInvariant() + "&" + Uri.EscapeDataString(url) + "&" + AcuteUtils.EscapeDataLongString(oauthParams+"request="+escapedRequest);
 	}
 
 	/// <summary>
@@ -229,15 +229,15 @@ public class ClassicOAuth {
 	/// </summary>
 	private string GenerateSignature(string signatureBase)
 	{
-		string signature = "";
+		string signingKey = "";
 
 		if (this.oauthToken != null && this.oauthTokenSecret != null) {
-			signature = Uri.EscapeDataString (this.oauthConsumerSecret) + "&" + Uri.EscapeDataString (this.oauthTokenSecret);
+			signingKey = Uri.EscapeDataString (this.oauthConsumerSecret) + "&" + Uri.EscapeDataString (this.oauthTokenSecret);
 		} else {
-			signature = Uri.EscapeDataString (this.oauthConsumerSecret) + "&";
+			signingKey = Uri.EscapeDataString (this.oauthConsumerSecret) + "&";
 		}
 		
-		HMACSHA1 hmacsha1 = new HMACSHA1(new ASCIIEncoding().GetBytes(signature));
+		HMACSHA1 hmacsha1 = new HMACSHA1(new ASCIIEncoding().GetBytes(signingKey));
 		
 		string signatureString = Convert.ToBase64String(hmacsha1.ComputeHash(new ASCIIEncoding().GetBytes(signatureBase)));
 		signatureString = signatureString.Replace ("+", "%2B");
