@@ -138,10 +138,10 @@ public class TextureAPI
 	// Disk tier in front of the download, for the URLs ImageDiskCache accepts.
 	private static IEnumerator DownloadImage(string url)
 	{
-		DownloadedTextureParams diskParams = DownloadedTextureParams.Default;
+		DownloadedTextureParams textureParams = DownloadedTextureParams.Default;
 		// Disk and network loads share these parameters, with a mipmap chain so the trilinear
 		// filtering set later has levels to use.
-		diskParams.mipmapChain = true;
+		textureParams.mipmapChain = true;
 
 		// Disk-cached files are loaded through a file:// UnityWebRequest.
 		bool cacheable = ImageDiskCache.ShouldCache(url);
@@ -152,7 +152,7 @@ public class TextureAPI
 			string path = ImageDiskCache.TryGet(url);
 			if (path != null)
 			{
-				diskRequest = UnityWebRequestTexture.GetTexture(ImageDiskCache.FileUri(path), diskParams);
+				diskRequest = UnityWebRequestTexture.GetTexture(ImageDiskCache.FileUri(path), textureParams);
 			using (diskRequest)
 			{
 				yield return diskRequest.SendWebRequest();
@@ -169,7 +169,7 @@ public class TextureAPI
 		// Disk hit : no network request. Miss : the texture is downloaded from the URL.
 		UnityWebRequest www = diskTexture != null
 			? null
-			: UnityWebRequestTexture.GetTexture(url, diskParams);
+			: UnityWebRequestTexture.GetTexture(url, textureParams);
 
 		if (www != null)
 			yield return www.SendWebRequest();
