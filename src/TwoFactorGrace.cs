@@ -24,11 +24,11 @@ public static class TwoFactorGrace
 	{
 		// The parameters are copied on every attempt, so the code is never written into the
 		// caller's dictionary and the retry starts from the original set.
-		Dictionary<string, object> call = baseParams == null
+		Dictionary<string, object> parameters = baseParams == null
 			? new Dictionary<string, object>()
 			: new Dictionary<string, object>(baseParams);
-		if (!string.IsNullOrEmpty(code)) call["2FACode"] = code;
-		API.DoSingleApiCall(new APICall(callName, call, (Data data, ErrorsData errors) =>
+		if (!string.IsNullOrEmpty(code)) parameters["2FACode"] = code;
+		API.DoSingleApiCall(new APICall(callName, parameters, (Data data, ErrorsData errors) =>
 		{
 			// Only the first attempt, sent without a code, can open the popup; a retry answered
 			// with error 6 goes straight to onResult, so there is at most one retry.
